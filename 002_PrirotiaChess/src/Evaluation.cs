@@ -776,9 +776,9 @@ namespace Prirotia.Chess
                             ProbeResultType egtb = EGTB.Probe(whitePieceSquares, blackPieceSquares, whiteTypesSquares, blackTypesSquares, (int)examineBoard.WhosTurn, (int)examineBoard.EnPassantSquare);
                             if (egtb.found)
                             {
-                                if (egtb.stm != MateResult.NotFound)
+                                if (egtb.stm != MateResult.Unknown)
                                 {
-                                    if (egtb.stm == MateResult.UnKnown)
+                                    if (egtb.stm == MateResult.Draw)
                                     {
                                         EGTBMoves[NumEGTBMoves].move = _move;
                                         EGTBMoves[NumEGTBMoves].score = 0;
@@ -788,7 +788,7 @@ namespace Prirotia.Chess
                                     }
                                     else if (examineBoard.WhosTurn == PlayerColor.White)
                                     {
-                                        if (egtb.stm == MateResult.WhiteWin)
+                                        if (egtb.stm == MateResult.WhiteToMate)
                                         {
                                             EGTBMoves[NumEGTBMoves].move = _move;
                                             // Tablebase results are scored short.MaxValue minus
@@ -810,7 +810,7 @@ namespace Prirotia.Chess
                                     }
                                     else
                                     {
-                                        if (egtb.stm == MateResult.WhiteWin)
+                                        if (egtb.stm == MateResult.WhiteToMate)
                                         {
                                             EGTBMoves[NumEGTBMoves].move = _move;
                                             EGTBMoves[NumEGTBMoves].score = -(short.MaxValue - egtb.ply);
@@ -1545,9 +1545,9 @@ namespace Prirotia.Chess
             if (board.egtb && SparseBitcount(board.OccupiedBB) < 6 && DidSetupSquaresFromBoard(board))
             {
                 ProbeResultType egtb = EGTB.Probe(whitePieceSquares, blackPieceSquares, whiteTypesSquares, blackTypesSquares, (int)board.WhosTurn, (int)board.EnPassantSquare);
-                if (egtb.found && egtb.stm != MateResult.NotFound)
+                if (egtb.found && egtb.stm != MateResult.Unknown)
                 {
-                    if (egtb.stm == MateResult.UnKnown)
+                    if (egtb.stm == MateResult.Draw)
                     {
                         board.Score = 0;
                         return true;
@@ -1556,7 +1556,7 @@ namespace Prirotia.Chess
                     // negated for the other.
                     if (board.WhosTurn == PlayerColor.White)
                     {
-                        if (egtb.stm == MateResult.WhiteWin)
+                        if (egtb.stm == MateResult.WhiteToMate)
                         {
                             board.Score = -(short.MaxValue - egtb.ply);
                         }
@@ -1567,7 +1567,7 @@ namespace Prirotia.Chess
                     }
                     else
                     {
-                        if (egtb.stm == MateResult.WhiteWin)
+                        if (egtb.stm == MateResult.WhiteToMate)
                         {
                             board.Score = (short.MaxValue - egtb.ply);
                         }
