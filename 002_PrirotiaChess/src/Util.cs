@@ -6,7 +6,7 @@ namespace Prirotia.Chess {
     public static class Util {
 		private static readonly Square[] sqrs;
 		internal static readonly Dictionary<ulong, int> map;
-		private static ulong[] zobKeys;
+		internal static ulong[] zobKeys;
 		
 		/// <summary>
 		/// Move layout: bits 0 to 5 hold the from square, 6 to 11 the to square, 12 to 14 the
@@ -427,7 +427,7 @@ namespace Prirotia.Chess {
             if (board.GetPieceType(from) == PieceType.KING && (Math.Abs(from - to) == 2)) //probably castle
             {
                 if (board.WhosTurn == PlayerColor.WHITE) {
-                    if (to == 2) {
+                    if (to == 58) {
                         return "O-O-O";
                     }
                     else {
@@ -435,7 +435,7 @@ namespace Prirotia.Chess {
                     }
                 }
                 else {
-                    if (to == 58) {
+                    if (to == 2) {
                         return "O-O-O";
                     }
                     else {
@@ -468,14 +468,16 @@ namespace Prirotia.Chess {
             if (Promote(move) != 6)
                 san = san + "=" + types[Promote(move)];
             
-            // The check and mate suffix is read from the board as passed in. The caller decides
-            // whether that board already reflects the move.
+            // The check and mate suffix is read from the position after the move, which is made
+            // and taken back here.
+            board.MakeMoveAI((byte)from, (byte)to, (byte)Promote(move));
             if (board.MyKingIsInCheck()) {
                 if (!board.HasAMove())
                     san += "#";
                 else
                     san += "+";
             }
+            board.UnmakeMoveAI((byte)from, (byte)to);
 
             return san;
         }
@@ -626,9 +628,9 @@ namespace Prirotia.Chess {
             else
                 text = text + text2 + "-";
 
-            // The move field is written straight from MoveCounter, the ply-style value that the
-            // reader computes.
-            text = text + " " + board.DrawCount + " " + board.MoveCounter;
+            // MoveCounter is the ply count that the reader computes, so it is turned back into
+            // the full-move number: ply 19 (move 10, black to move) gives 10.
+            text = text + " " + board.DrawCount + " " + (board.MoveCounter / 2 + 1);
 
             return text.Trim();
 		}
@@ -680,7 +682,7 @@ namespace Prirotia.Chess {
                 return kind.ToString().ToUpper().Substring(0, 1);
         }
         private static void DoPiece(Board b, PieceType pt, PlayerColor pc, int ps) {
-            b.PlacePiece(pt, pc, ps);
+            b.DoPiece(pt, pc, ps);
         }
         #endregion
 
