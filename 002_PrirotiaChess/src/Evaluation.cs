@@ -312,6 +312,13 @@ namespace Prirotia.Chess
 
             KillerMoves = new uint[MAX_PLY, 2];
             in_check = new bool[MAX_PLY];
+            // The line and triangle arrays are also read by quiescence calls made outside a search.
+            lastLine = new uint[MAX_PLY];
+            for (int i = 0; i < MAX_PLYT; i++)
+            {
+                triangularArray[i] = new uint[MAX_PLYT];
+                triangularZob[i] = new ulong[MAX_PLYT];
+            }
 
             Board b = new Board();
 
@@ -1153,7 +1160,7 @@ namespace Prirotia.Chess
             // measured against the mover's own middlegame material.
             int see = alpha - 50 - (examineBoard.WhosTurn == PlayerColor.White ? examineBoard.material_mg : -examineBoard.material_mg);
 
-            examineBoard.InitQMoves(see, lastLine[qd - 1]);
+            examineBoard.InitQMoves(see, qd > 0 ? lastLine[qd - 1] : 0);
             uint qmove;
             for (qmove = examineBoard.GetNextQMove(); qmove > 0; qmove = examineBoard.GetNextQMove()) {
                 if (Captured(qmove) == 0) {
