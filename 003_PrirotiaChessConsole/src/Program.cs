@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Prirotia.Chess;
+using Prirotia.Chess.Constants;
+using Common = Prirotia.Chess.Common;
 
 namespace Prirotia.ChessConsole
 {
@@ -340,8 +342,8 @@ namespace Prirotia.ChessConsole
         private static void Divide(int ply)
         {
             Board b = game.GameBoard;
-            // GetPerft reads in_check[ply] for the position after each root move, but the value is
-            // set here from the root position and is not updated per root move.
+            // in_check[ply] is the root's flag; each root move sets in_check[ply - 1] for the
+            // position after it, which GetPerft reads.
             if (b.MyKingIsInCheck())
             {
                 in_check[ply] = true;
@@ -368,39 +370,45 @@ namespace Prirotia.ChessConsole
 
             while (m > 0)
             {
-                // No legality filter is applied to the root moves here, unlike in GetPerft.
+                // As in GetPerft, a root move that leaves the mover's own king attacked is skipped.
                 b.MakeMoveAI((byte)(m & 0x3f), (byte)((m >> 6) & 0x3f), (byte)((m >> 18) & 0x7));
-                numMoves++;
-
-                // The counters are cleared for each root move, so perftArray[0] after GetPerft
-                // holds only that move's leaf count.
-                perftArray = new PerftRecord[12];
-                for (int x = 0; x < 12; x++)
-                {
-                    perftArray[x].nodes = 0;
-                    perftArray[x].checks = 0;
-                    perftArray[x].mates = 0;
-                    perftArray[x].captures = 0;
-                    perftArray[x].promotions = 0;
-                    perftArray[x].ep = 0;
-                    perftArray[x].castles = 0;
-                }
-
-                GetPerft(b, ply);
-
-                ulong pn = 0;
-                PerftRecord rec = perftArray[0];
-                pn += rec.nodes;
-
                 uint fr = (m & 0x3f);
                 uint to = ((m >> 6) & 0x3f);
-                // Only the from and to squares are printed, so several promotion moves show up as
-                // repeated lines.
-                Move mv = new Move(Util.Square(fr), Util.Square(to));
+                if (in_check[ply] || !b.TheirKingIsInCheck())
+                {
+                    numMoves++;
 
-                Console.WriteLine("{0} -> {1} : {2}", mv.From.ToString(), mv.To.ToString(), pn);
+                    // The counters are cleared for each root move, so perftArray[0] after GetPerft
+                    // holds only that move's leaf count; at depth 1 the move is its own leaf.
+                    perftArray = new PerftRecord[12];
+                    for (int x = 0; x < 12; x++)
+                    {
+                        perftArray[x].nodes = 0;
+                        perftArray[x].checks = 0;
+                        perftArray[x].mates = 0;
+                        perftArray[x].captures = 0;
+                        perftArray[x].promotions = 0;
+                        perftArray[x].ep = 0;
+                        perftArray[x].castles = 0;
+                    }
 
-                totalLeafs += pn;
+                    ulong pn = 1;
+                    if (ply > 0)
+                    {
+                        in_check[ply - 1] = b.MyKingIsInCheck();
+                        GetPerft(b, ply - 1);
+                        PerftRecord rec = perftArray[0];
+                        pn = rec.nodes;
+                    }
+
+                    // Only the from and to squares are printed, so several promotion moves show up
+                    // as repeated lines.
+                    Move mv = new Move(Util.Square(fr), Util.Square(to));
+
+                    Console.WriteLine("{0} -> {1} : {2}", mv.From.ToString(), mv.To.ToString(), pn);
+
+                    totalLeafs += pn;
+                }
 
                 b.UnmakeMoveAI((byte)fr, (byte)to);
 
@@ -885,6 +893,7 @@ namespace Prirotia.ChessConsole
             string ok = String.Join(" ", r);
 
             Util.BoardFromFen(game.GameBoard, ok);
+            game.StartGame();
 
             foreach (NewMove nm in m)
             {
@@ -893,6 +902,7 @@ namespace Prirotia.ChessConsole
                 // bits. Only from, to and promotion are passed on to MakeMoveAI.
                 uint bits = (uint)(nm.From | (nm.To << 6) | (((int)game.GameBoard.GetPieceType(nm.From)) << 12) | (((int)game.GameBoard.GetPieceType(nm.To)) << 15) | (nm.PromoteType << 18));
                 game.GameBoard.MakeMoveAI((byte)(bits & 0x3f), (byte)((bits >> 6) & 0x3f), (byte)((bits >> 18) & 0x7));
+                CommitLastMove(nm.From, nm.To);
             }
 
         }
@@ -994,6 +1004,7 @@ namespace Prirotia.ChessConsole
             {
                 Cache.Clear();
                 game = new Game();
+                game.StartGame();
                 return;
             }
             if (str == "quit")
@@ -1248,7 +1259,7 @@ namespace Prirotia.ChessConsole
                 int sd = Convert.ToInt32(str.Substring(3));
                 PlyDepthSearched = sd;
                 Evaluation.MaxSearchDepth = sd;
-                Evaluation.CurrentTimeControl = Evaluation.SearchControlType.Depth;
+                Evaluation.CurrentTimeControl = Evaluation.SearchControlType.FixedDepth;
                 return;
             }
             else if (str.Length > 3 && str.Substring(0, 2) == "st")
@@ -1257,7 +1268,7 @@ namespace Prirotia.ChessConsole
                 // This is the xboard "st N" form: N seconds per move, stored in milliseconds; for
                 // example, st 5 gives 5000.
                 Evaluation.SecondsInControl = st * 1000;
-                Evaluation.CurrentTimeControl = Evaluation.SearchControlType.Static;
+                Evaluation.CurrentTimeControl = Evaluation.SearchControlType.FixedSeconds;
                 return;
             }
             else if (str.Length > 5 && str.Substring(0, 4) == "time")
@@ -1305,7 +1316,7 @@ namespace Prirotia.ChessConsole
                     }
                 }
 
-                Evaluation.CurrentTimeControl = Evaluation.SearchControlType.MovesPerXMinutes;
+                Evaluation.CurrentTimeControl = Evaluation.SearchControlType.Level;
                 return;
             }
             else if (str == "easy")
@@ -1369,7 +1380,7 @@ namespace Prirotia.ChessConsole
                             // The UCI clock value is already in milliseconds, so no scaling is
                             // needed, unlike with xboard "time".
                             Evaluation.SecondsInControl = nt;
-                            Evaluation.CurrentTimeControl = Evaluation.SearchControlType.Static;
+                            Evaluation.CurrentTimeControl = Evaluation.SearchControlType.FixedSeconds;
                             Evaluation.MaxSearchDepth = 999;
                         }
                         else
@@ -1390,7 +1401,7 @@ namespace Prirotia.ChessConsole
                             Evaluation.MovesPerControlWhite = 40;
                             Evaluation.MovesPerControlBlack = 40;
                             Evaluation.SecondsInControl = nt;
-                            Evaluation.CurrentTimeControl = Evaluation.SearchControlType.Static;
+                            Evaluation.CurrentTimeControl = Evaluation.SearchControlType.FixedSeconds;
                             Evaluation.MaxSearchDepth = 999;
                         }
                         else
@@ -1409,7 +1420,7 @@ namespace Prirotia.ChessConsole
                                 nt = 1;
                             }
                             Evaluation.IncrementForControl = nt;
-                            Evaluation.CurrentTimeControl = Evaluation.SearchControlType.Static;
+                            Evaluation.CurrentTimeControl = Evaluation.SearchControlType.FixedSeconds;
                             Evaluation.MaxSearchDepth = 999;
                         }
                         else
@@ -1428,7 +1439,7 @@ namespace Prirotia.ChessConsole
                                 nt = 1;
                             }
                             Evaluation.IncrementForControl = nt;
-                            Evaluation.CurrentTimeControl = Evaluation.SearchControlType.Static;
+                            Evaluation.CurrentTimeControl = Evaluation.SearchControlType.FixedSeconds;
                             Evaluation.MaxSearchDepth = 999;
                         }
                         else
@@ -1447,7 +1458,7 @@ namespace Prirotia.ChessConsole
                         Evaluation.MovesPerControlBlack = 0;
                         Evaluation.MovesPerControlWhite = 0;
                         Evaluation.SecondsInControl = nt;
-                        Evaluation.CurrentTimeControl = Evaluation.SearchControlType.Static;
+                        Evaluation.CurrentTimeControl = Evaluation.SearchControlType.FixedSeconds;
                         Evaluation.MaxSearchDepth = 999;
                     }
                     else if (x == "movestogo")
@@ -1457,7 +1468,7 @@ namespace Prirotia.ChessConsole
                         // The remaining time is shared over the moves to go plus one; for example,
                         // 60000 ms with movestogo 29 gives 2000 ms.
                         Evaluation.SecondsInControl /= (nt + 1);
-                        Evaluation.CurrentTimeControl = Evaluation.SearchControlType.Static;
+                        Evaluation.CurrentTimeControl = Evaluation.SearchControlType.FixedSeconds;
                     }
                     else
                     {
@@ -1638,6 +1649,7 @@ namespace Prirotia.ChessConsole
                         if (st2 != "")
                         {
                             MakeMoveByString(st2);
+                            CommitLastMove((byte)Util.Square(st2.Substring(0, 2)), (byte)Util.Square(st2.Substring(2, 2)));
                         }
                     }
                 }
@@ -1672,6 +1684,7 @@ namespace Prirotia.ChessConsole
                     foreach (string st2 in mv2)
                     {
                         MakeMoveByString(st2);
+                        CommitLastMove((byte)Util.Square(st2.Substring(0, 2)), (byte)Util.Square(st2.Substring(2, 2)));
                     }
                 }
                 return;
@@ -1818,6 +1831,7 @@ namespace Prirotia.ChessConsole
                 }
 
                 MakeMoveByString(str70);
+                CommitLastMove((byte)Util.Square(str70.Substring(0, 2)), (byte)Util.Square(str70.Substring(2, 2)));
 
                 // In force mode moves are only recorded; "go" clears force mode and starts a
                 // search.
@@ -1825,6 +1839,16 @@ namespace Prirotia.ChessConsole
                 {
                     StartThinking();
                 }
+            }
+            else if (str.Length > 6 && str.Substring(0, 5) == "audit")
+            {
+                Audit(str.Substring(6).Trim());
+                return;
+            }
+            else if (str == "board")
+            {
+                DrawBoard(game.GameBoard);
+                return;
             }
             else if (str == "help")
             {
@@ -1839,6 +1863,8 @@ namespace Prirotia.ChessConsole
                 Console.WriteLine(" zob - show current ZOB and FEN for board");
                 Console.WriteLine(" bb <long> - print a board representation for the given ulong");
                 Console.WriteLine(" score - show score for current board");
+                Console.WriteLine(" board - print the current board");
+                Console.WriteLine(" audit <pgn file> - replay the games of a PGN file and report how they ended");
                 Console.WriteLine("");
             }
 
@@ -1916,6 +1942,23 @@ namespace Prirotia.ChessConsole
 
             uint bits = (uint)((int)Util.Square(f) & 0x3f | (int)Util.Square(t) << 6) | ((uint)p << 18);
             game.GameBoard.MakeMoveAI((byte)(bits & 0x3f), (byte)((bits >> 6) & 0x3f), (byte)((bits >> 18) & 0x7));
+        }
+        #endregion
+
+        #region CommitLastMove
+
+        /// <summary>
+        /// Records the move just made on the game board in the game history, in the layout the
+        /// generator uses (moving piece, captured piece, and None in the promotion field unless
+        /// the move promoted).
+        /// </summary>
+        private static void CommitLastMove(byte from, byte to)
+        {
+            Board b = game.GameBoard;
+            bool promoted = b.LastMoveType == MoveTypeAI.Promotion;
+            uint piece = (uint)(promoted ? Common.PieceType.Pawn : b.GetPieceType(to));
+            uint promote = (uint)(promoted ? b.GetPieceType(to) : Common.PieceType.None);
+            game.CommitLastMove((uint)(from | to << 6) | piece << 12 | (uint)b.CapturedPieceType << 15 | promote << 18);
         }
         #endregion
 
@@ -2192,7 +2235,7 @@ namespace Prirotia.ChessConsole
                             act = new NewMove();
                             act.From = (byte)sf;
                             act.To = (byte)st;
-                            act.PromoteType = pr;
+                            act.PromoteType = (byte)pr;
                         }
                     }
                 }
@@ -2501,6 +2544,7 @@ namespace Prirotia.ChessConsole
                         // The engine's own move is applied before it is announced, so the board is
                         // already up to date when the opponent's reply arrives.
                         game.GameBoard.MakeMoveAI((byte)(bestMove & 0x3f), (byte)((bestMove >> 6) & 0x3f), (byte)((bestMove >> 18) & 0x7));
+                        game.CommitLastMove(bestMove);
 
                         string output = "bestmove ";
                         if (xboard_mode)
@@ -2534,6 +2578,11 @@ namespace Prirotia.ChessConsole
                         bestMove = 0;
                         moveTimer.Stop();
                         Console.Out.Flush();
+                        if (PonderingEnabled)
+                        {
+                            ponderThread = new Thread(new ThreadStart(Program.PonderMove));
+                            ponderThread.Start();
+                        }
                     }
                 }
             }
