@@ -63,8 +63,9 @@ namespace Prirotia.Tests
             moves = Chess.LegalCoordinates("r3k2r/8/8/8/8/8/8/R3K2R w KQkq - 0 1", "h1h2", "e8d8", "h2h1", "d8e8");
             Assert.Contains("e1c1", moves);
             Assert.DoesNotContain("e1g1", moves);
-            Assert.Empty(Chess.LegalCoordinates("r3k2r/8/8/8/8/8/8/R3K2R w KQkq - 0 1", "h1h2", "e8d8", "h2h1", "d8e8", "a1a2")
-                .Where(m => m.StartsWith("e8") && (m.EndsWith("g8") || m.EndsWith("c8"))));
+            moves = Chess.LegalCoordinates("r3k2r/8/8/8/8/8/8/R3K2R w KQkq - 0 1", "h1h2", "e8d8", "h2h1", "d8e8", "a1a2");
+            Assert.DoesNotContain("e8g8", moves);
+            Assert.DoesNotContain("e8c8", moves);
 
             Board b = Chess.Position("r3k2r/8/8/8/8/8/8/R3K2R w KQkq - 0 1", "e1g1");
             Assert.Equal(PieceType.Rook, b.GetPieceType(61));

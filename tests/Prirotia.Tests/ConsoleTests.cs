@@ -222,6 +222,10 @@ namespace Prirotia.Tests
                 Assert.Contains(book, l => l.StartsWith(first + " "));
                 e.Send("position startpos moves e2e4 e7e5", "go depth 20");
                 Assert.Equal("g1f3", BestMove(e));
+                // Past 24 moves of history the book is no longer asked, so the engine searches.
+                string shuffles = string.Concat(Enumerable.Repeat(" g1f3 g8f6 f3g1 f6g8", 7));
+                e.Send("position startpos moves" + shuffles, "go depth 2");
+                Assert.Contains(e.ReadUntil(l => l.StartsWith("bestmove ")), l => l.StartsWith("info depth "));
                 e.Send("xboard", "new", "go");
                 string xboardFirst = XboardMove(e);
                 Assert.Contains(book, l => l.StartsWith(xboardFirst + " "));
