@@ -1635,7 +1635,7 @@ namespace Prirotia.ChessConsole
                 Console.WriteLine("feature option=\"HashOn -check " + (Evaluation.HashEnabled ? "1" : "0") + "\"");
                 return;
             }
-            else if (str.Length > 19 && str.Substring(0, 17) == "position startpos")
+            else if (str.Length > 16 && str.Substring(0, 17) == "position startpos")
             {
                 string st = "rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1";
                 ParseFen(st);

@@ -111,7 +111,9 @@ namespace Prirotia.Tests
                 Assert.Contains(BestMove(e), Chess.LegalCoordinates(Chess.Start, "e2e4", "e7e5", "g1f3"));
                 e.Send("position startpos moves d2d4", "go movetime 500");
                 Assert.Contains(BestMove(e), Chess.LegalCoordinates(Chess.Start, "d2d4"));
-                e.Send("position startpos", "go infinite");
+                e.Send("position startpos", "zob");
+                Assert.EndsWith(" for fen " + Chess.Start, e.WaitFor(l => l.StartsWith("zob ")));
+                e.Send("go infinite");
                 System.Threading.Thread.Sleep(500);
                 e.Send("stop");
                 Assert.Contains(BestMove(e), Chess.LegalCoordinates(Chess.Start));
