@@ -254,8 +254,12 @@ namespace Prirotia.Tests
                 string reply = XboardMove(e);
                 System.Threading.Thread.Sleep(1000);
                 string mine = Chess.LegalCoordinates(Chess.Start, "e2e4", reply).OrderBy(m => m).First();
-                e.Send("usermove " + mine);
+                e.Send("easy", "usermove " + mine);
                 Assert.Contains(XboardMove(e), Chess.LegalCoordinates(Chess.Start, "e2e4", reply, mine));
+                // The reply was pondered to the depth asked for, so the answer needed no new
+                // iteration: the search stayed at depth 1 (a search of its own reaches 3).
+                e.Send(".");
+                Assert.Equal("1", e.WaitFor(l => l.StartsWith("stat01: ")).Split(' ')[3]);
             }
         }
 
