@@ -1648,8 +1648,7 @@ namespace Prirotia.ChessConsole
                     {
                         if (st2 != "")
                         {
-                            MakeMoveByString(st2);
-                            CommitLastMove((byte)Util.Square(st2.Substring(0, 2)), (byte)Util.Square(st2.Substring(2, 2)));
+                            PlayMoveByString(st2);
                         }
                     }
                 }
@@ -1683,8 +1682,7 @@ namespace Prirotia.ChessConsole
                     string[] mv2 = ms.Split(' ');
                     foreach (string st2 in mv2)
                     {
-                        MakeMoveByString(st2);
-                        CommitLastMove((byte)Util.Square(st2.Substring(0, 2)), (byte)Util.Square(st2.Substring(2, 2)));
+                        PlayMoveByString(st2);
                     }
                 }
                 return;
@@ -1830,8 +1828,7 @@ namespace Prirotia.ChessConsole
                     }
                 }
 
-                MakeMoveByString(str70);
-                CommitLastMove((byte)Util.Square(str70.Substring(0, 2)), (byte)Util.Square(str70.Substring(2, 2)));
+                PlayMoveByString(str70);
 
                 // In force mode moves are only recorded; "go" clears force mode and starts a
                 // search.
@@ -1946,6 +1943,15 @@ namespace Prirotia.ChessConsole
         #endregion
 
         #region CommitLastMove
+
+        /// <summary>
+        /// Plays a coordinate move of the game and commits it to the game history.
+        /// </summary>
+        private static void PlayMoveByString(string movestr)
+        {
+            MakeMoveByString(movestr);
+            CommitLastMove((byte)Util.Square(movestr.Substring(0, 2)), (byte)Util.Square(movestr.Substring(2, 2)));
+        }
 
         /// <summary>
         /// Records the move just made on the game board in the game history, in the layout the
