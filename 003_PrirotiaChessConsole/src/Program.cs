@@ -180,13 +180,13 @@ namespace Prirotia.ChessConsole
         /// iterative depths 2 to 62 and stores each result in ponderings under the position after
         /// that reply. It returns when Evaluation.Stop is raised.
         /// </summary>
-        private static void PonderMove()
+        private static void PonderMove(object board)
         {
             Evaluation.ShowThinking = false;
 
-            // The board is copied so this search never touches game.GameBoard, which the thinking
+            // The board is a copy so this search never touches game.GameBoard, which the thinking
             // thread and the input thread use.
-            Board b = new Board(game.GameBoard);
+            Board b = (Board)board;
 
             for (int i = 2; i < 63; i++)
             {
@@ -2578,17 +2578,20 @@ namespace Prirotia.ChessConsole
                                 output = output.ToLower();
                             }
                         }
-                        Console.WriteLine(output);
                         Busy = false;
                         // bestMove is reset so the same move is not played twice on the next poll.
                         bestMove = 0;
                         moveTimer.Stop();
-                        Console.Out.Flush();
+                        // Pondering starts on its own copy of the board before the move is
+                        // announced, so a reply at once finds the thread running and cannot change
+                        // the board while it is copied.
                         if (PonderingEnabled)
                         {
-                            ponderThread = new Thread(new ThreadStart(Program.PonderMove));
-                            ponderThread.Start();
+                            ponderThread = new Thread(new ParameterizedThreadStart(Program.PonderMove));
+                            ponderThread.Start(new Board(game.GameBoard));
                         }
+                        Console.WriteLine(output);
+                        Console.Out.Flush();
                     }
                 }
             }
