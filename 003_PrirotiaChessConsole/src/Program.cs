@@ -198,25 +198,28 @@ namespace Prirotia.ChessConsole
                     // Square indices and the promotion type are unpacked from the move bits; the
                     // mask 0x7 keeps three bits of promotion type.
                     b.MakeMoveAI((byte)(m & 0x3f), (byte)((m >> 6) & 0x3f), (byte)((m >> 18) & 0x7));
-
-
-                    PonderEntry prevEntry = null;
-                    if (ponderings.ContainsKey(b.PieceZob))
+                    // A reply that leaves its own king attacked is not a move the opponent can
+                    // make, and the search from it could take the king.
+                    if (!b.TheirKingIsInCheck())
                     {
-                        prevEntry = ponderings[b.PieceZob];
+                        PonderEntry prevEntry = null;
+                        if (ponderings.ContainsKey(b.PieceZob))
+                        {
+                            prevEntry = ponderings[b.PieceZob];
+                        }
+
+                        // A deeper result for the same position replaces the shallower entry stored on
+                        // the previous pass.
+                        UInt32 move = Evaluation.AlphaBetaRoot(b, prevEntry, i);
+
+                        PonderEntry nextEntry = new PonderEntry();
+                        nextEntry.ply = i;
+                        nextEntry.bestMove = move;
+                        nextEntry.bestLine = Evaluation.lastLine;
+                        nextEntry.bestLineLength = Evaluation.lastLineLength;
+
+                        ponderings[b.PieceZob] = nextEntry;
                     }
-
-                    // A deeper result for the same position replaces the shallower entry stored on
-                    // the previous pass.
-                    UInt32 move = Evaluation.AlphaBetaRoot(b, prevEntry, i);
-
-                    PonderEntry nextEntry = new PonderEntry();
-                    nextEntry.ply = i;
-                    nextEntry.bestMove = move;
-                    nextEntry.bestLine = Evaluation.lastLine;
-                    nextEntry.bestLineLength = Evaluation.lastLineLength;
-
-                    ponderings[b.PieceZob] = nextEntry;
 
 
                     // The move must be unmade before breaking out, so the copied board is left as
