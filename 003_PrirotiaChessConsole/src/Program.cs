@@ -182,6 +182,7 @@ namespace Prirotia.ChessConsole
         /// </summary>
         private static void PonderMove(object board)
         {
+            bool showThinking = Evaluation.ShowThinking;
             Evaluation.ShowThinking = false;
 
             // The board is a copy so this search never touches game.GameBoard, which the thinking
@@ -242,7 +243,7 @@ namespace Prirotia.ChessConsole
                 b.DoneMoves();
             }
 
-            Evaluation.ShowThinking = false;
+            Evaluation.ShowThinking = showThinking;
         }
 
         #endregion
