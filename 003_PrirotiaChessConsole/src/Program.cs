@@ -1229,7 +1229,7 @@ namespace Prirotia.ChessConsole
                         return;
                     }
                 }
-                else if (name == "Hash")
+                else if (name == "HashSize")
                 {
                     int hashsize = Convert.ToInt32(value);
                     Cache.SetCacheMegs(hashsize);

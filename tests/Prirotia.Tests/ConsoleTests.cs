@@ -30,10 +30,11 @@ namespace Prirotia.Tests
                 e.WaitFor(l => l.StartsWith("Prirotia v1.2"));
                 e.Send("isready");
                 e.WaitFor(l => l == "readyok");
-                e.Send("uci");
+                e.Send("setoption name HashSize value 16", "uci");
                 List<string> uci = e.ReadUntil(l => l == "uciok");
                 Assert.Contains("id name Prirotia", uci);
                 Assert.Contains(uci, l => l.StartsWith("option name OwnBook type check"));
+                Assert.Contains(uci, l => l.StartsWith("option name HashSize type combo default 16 "));
                 e.Send("zob");
                 string zob = e.WaitFor(l => l.StartsWith("zob "));
                 Assert.Equal("zob " + new Game().GameBoard.PieceZob + " for fen " + Chess.Start, zob);
