@@ -2506,6 +2506,9 @@ namespace Prirotia.ChessConsole
             Busy = true;
             analyze = false;
             thinkingThread = new Thread(new ThreadStart(Program.ComputeMove));
+            // Background threads: a search or ponder still running does not keep the program
+            // from ending on quit.
+            thinkingThread.IsBackground = true;
             thinkingThread.Start();
         }
         #endregion
@@ -2592,6 +2595,7 @@ namespace Prirotia.ChessConsole
                         if (PonderingEnabled)
                         {
                             ponderThread = new Thread(new ParameterizedThreadStart(Program.PonderMove));
+                            ponderThread.IsBackground = true;
                             ponderThread.Start(new Board(game.GameBoard));
                         }
                         Console.WriteLine(output);

@@ -38,6 +38,8 @@ namespace Prirotia.Tests
                 e.Send("zob");
                 string zob = e.WaitFor(l => l.StartsWith("zob "));
                 Assert.Equal("zob " + new Game().GameBoard.PieceZob + " for fen " + Chess.Start, zob);
+                // quit ends a search that has no limit of its own.
+                e.Send("go infinite");
                 Assert.True(e.Quit());
             }
         }
