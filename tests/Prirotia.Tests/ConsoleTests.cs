@@ -256,29 +256,34 @@ namespace Prirotia.Tests
                 // The black pawn on e3 makes Kd2 and Kf2 replies that the ponder must skip.
                 string fen = "7k/6pp/8/8/8/4p3/PP2P3/4K3 w - - 0 1";
                 List<string> moves = new List<string> { "a2a3" };
-                e.Send("xboard", "new", "hard", "post", "sd 4", "setboard " + fen, "usermove a2a3");
-                for (int i = 0; i < 4; i++)
+                void EngineMoves()
                 {
-                    moves.Add(XboardMove(e));
-                    Assert.Contains(moves[^1], Chess.LegalCoordinates(fen, moves.Take(moves.Count - 1).ToArray()));
-                    if (i < 3)
-                    {
-                        // Answered the moment the move is printed, while the ponder starts.
-                        moves.Add(Chess.LegalCoordinates(fen, moves.ToArray()).OrderBy(m => m).Last());
-                        e.Send("usermove " + moves[^1]);
-                    }
+                    string move = XboardMove(e);
+                    Assert.Contains(move, Chess.LegalCoordinates(fen, moves.ToArray()));
+                    moves.Add(move);
                 }
+                string Answer()
+                {
+                    moves.Add(Chess.LegalCoordinates(fen, moves.ToArray()).OrderBy(m => m).Last());
+                    return "usermove " + moves[^1];
+                }
+                e.Send("xboard", "new", "hard", "post", "sd 4", "setboard " + fen, "usermove a2a3");
+                for (int i = 0; i < 3; i++)
+                {
+                    EngineMoves();
+                    // Answered the moment the move is printed, while the ponder starts.
+                    e.Send(Answer());
+                }
+                EngineMoves();
                 System.Threading.Thread.Sleep(2000);
-                moves.Add(Chess.LegalCoordinates(fen, moves.ToArray()).OrderBy(m => m).Last());
-                e.Send("easy", "usermove " + moves[^1]);
-                moves.Add(XboardMove(e));
-                Assert.Contains(moves[^1], Chess.LegalCoordinates(fen, moves.Take(moves.Count - 1).ToArray()));
+                e.Send("easy", Answer());
+                EngineMoves();
                 // The reply was pondered to the depth asked for, so the answer needed no new
                 // iteration: the search stayed at depth 1 (a search of its own reaches 4).
                 e.Send(".");
                 Assert.Equal("1", e.WaitFor(l => l.StartsWith("stat01: ")).Split(' ')[3]);
                 // After the ponder, the next search prints its thinking lines again.
-                e.Send("usermove " + Chess.LegalCoordinates(fen, moves.ToArray()).OrderBy(m => m).Last());
+                e.Send(Answer());
                 Assert.Contains(e.ReadUntil(l => l.StartsWith("move ")), l => l.StartsWith(" 4 "));
             }
         }
