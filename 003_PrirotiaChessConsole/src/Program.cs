@@ -185,7 +185,7 @@ namespace Prirotia.ChessConsole
             bool showThinking = Evaluation.ShowThinking;
             Evaluation.ShowThinking = false;
 
-            // The board is a copy so this search never touches game.GameBoard, which the thinking
+            // The board is copied so this search never touches game.GameBoard, which the thinking
             // thread and the input thread use.
             Board b = (Board)board;
 
