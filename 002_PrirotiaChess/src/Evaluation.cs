@@ -225,7 +225,7 @@ namespace Prirotia.Chess
         public static bool Stop = false;
         public static SearchControlType CurrentTimeControl = SearchControlType.FixedDepth;
         public static int MAX_PLY = 64;
-        public static int MAX_PLYT = 56;
+        public static int MAX_PLYT = 64;
         public static int[] triangularLength = new int[MAX_PLYT];
         public static uint[][] triangularArray = new uint[MAX_PLYT][];
         public static ulong[][] triangularZob = new ulong[MAX_PLYT][];
@@ -1119,7 +1119,7 @@ namespace Prirotia.Chess
         {
             // The qd+1 index used below must stay inside the 64-entry arrays, so deeper nodes
             // return beta at once.
-            if (qd > 63)
+            if (qd > 62)
                 return beta;
 
             if (Stop)
@@ -1989,7 +1989,7 @@ namespace Prirotia.Chess
                 }
 
                 // Stage 3 is the row behind the king. A square the enemy attacks adds more when it
-                // holds no White piece.
+                // holds no piece of the king's colour.
                 ulong w_king_zone_stage_3 = ks_stage_3[0][w_king_sq];
                 ulong b_king_zone_stage_3 = ks_stage_3[1][b_king_sq];
                 int tempsd;
@@ -2020,7 +2020,7 @@ namespace Prirotia.Chess
                     {
                         b_king_atk++;
                         b_defenders |= WB[tempsd];
-                        if (board.GetPieceColor(tempsd) != PlayerColor.White)
+                        if (board.GetPieceColor(tempsd) != PlayerColor.Black)
                         {
                             b_king_atk++;
                         }

@@ -154,6 +154,27 @@ namespace Prirotia.Tests
         }
 
         [Fact]
+        public void KingSafetyScoresBothColoursAlike()
+        {
+            Evaluation.Init();
+            // The second position is the first turned round with the colours swapped.
+            Board b = Chess.Position("1q4k1/5ppp/8/8/2B5/8/5PPP/1Q4K1 w - - 0 1");
+            Board turned = Chess.Position("1q4k1/5ppp/8/2b5/8/8/5PPP/1Q4K1 b - - 0 1");
+            Evaluation.EvaluateBoardScore(b, 0);
+            Evaluation.EvaluateBoardScore(turned, 0);
+            Assert.Equal(b.Score, turned.Score);
+        }
+
+        [Fact]
+        public void QuiescenceScoresAtTheDeepestPlies()
+        {
+            Evaluation.Init();
+            Board b = Chess.Position("4k3/8/2p5/3p4/4P3/8/8/4K3 w - - 0 1");
+            Assert.Equal(Evaluation.Quiescence(b, -4000000, 4000000, 1), Evaluation.Quiescence(b, -4000000, 4000000, 56));
+            Assert.Equal(4000000, Evaluation.Quiescence(b, -4000000, 4000000, 63));
+        }
+
+        [Fact]
         public void GameHistoryRecordsSanWithCastlingChecksAndMates()
         {
             Game g = new Game();
