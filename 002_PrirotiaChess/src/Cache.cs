@@ -173,8 +173,8 @@ namespace Prirotia.Chess
             {
                 score = 32767;
             }
-            // A score below -32768 is clamped to -32767, not to -32768.
-            if (score < -32768)
+            // A score below -32767 is clamped to -32767, so the stored value is never negative.
+            if (score < -32767)
             {
                 score = -32767;
             }
@@ -228,7 +228,7 @@ namespace Prirotia.Chess
             {
                 score = 32767;
             }
-            if (score < -32768)
+            if (score < -32767)
             {
                 score = -32767;
             }

@@ -1031,11 +1031,12 @@ namespace Prirotia.Chess
                         {
                             // The line is replayed on the board and each position is stored in the
                             // cache with its move, so the next iteration searches the line first.
-                            // Replay stops at the first move that is not pseudo-valid there.
+                            // Replay stops at the first move that is not pseudo-valid there; the
+                            // rest of the line is still copied and printed.
                             if (!examineBoard.PseudoValid(lastLine[i - 1]))
                             {
                                 didExit = true;
-                                break;
+                                continue;
                             }
                             Cache.RecordEntry(examineBoard.PieceZob, 0, (byte)(lastLineLength - i), (byte)i,
                                 TransTableType.Empty, lastLine[i - 1]);
