@@ -620,7 +620,6 @@ namespace Prirotia.Chess
             Cache.SearchId = (Cache.SearchId + 1) & 127;
 
             examineBoard.RootWhosTurn = examineBoard.WhosTurn;
-            Stop = false;
 
             examineBoard.ClearHashes();
             for (int i = 0; i < MAX_PLY; i++)

@@ -259,9 +259,6 @@ namespace Prirotia.ChessConsole
         {
             System.Diagnostics.Stopwatch t = new System.Diagnostics.Stopwatch();
             t.Start();
-            // This must be cleared before searching, because a previous "stop" or ponder stop
-            // would otherwise end the new search at once.
-            Evaluation.Stop = false;
 
 
             // Counts down the moves left in the current control for the side to move and wraps
@@ -2505,6 +2502,10 @@ namespace Prirotia.ChessConsole
             bestMove = 0;
             Busy = true;
             analyze = false;
+            // This must be cleared before the search starts, because a previous "stop" or ponder
+            // stop would otherwise end the new search at once, and a "stop" that comes right
+            // after must not be undone by the search thread.
+            Evaluation.Stop = false;
             thinkingThread = new Thread(new ThreadStart(Program.ComputeMove));
             // Background threads: a search or ponder still running does not keep the program
             // from ending on quit.
@@ -2596,6 +2597,7 @@ namespace Prirotia.ChessConsole
                         {
                             ponderThread = new Thread(new ParameterizedThreadStart(Program.PonderMove));
                             ponderThread.IsBackground = true;
+                            Evaluation.Stop = false;
                             ponderThread.Start(new Board(game.GameBoard));
                         }
                         Console.WriteLine(output);
