@@ -1829,6 +1829,13 @@ namespace Prirotia.ChessConsole
                     }
                 }
 
+                // A search still running (analysis) is stopped and waited for before its board
+                // changes.
+                if (Busy)
+                {
+                    StopThinking();
+                    thinkingThread.Join();
+                }
                 PlayMoveByString(str70);
 
                 // In force mode moves are only recorded; "go" clears force mode and starts a

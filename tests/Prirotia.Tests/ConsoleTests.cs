@@ -102,6 +102,12 @@ namespace Prirotia.Tests
                 }
                 e.Send("zob");
                 Assert.EndsWith(Util.Fen(Chess.Position(Chess.Start, moves.ToArray())), e.WaitFor(l => l.StartsWith("zob ")));
+                // A move that comes while an analysis runs stops it before the board changes.
+                e.Send("force", "sd 30", "analyze");
+                System.Threading.Thread.Sleep(500);
+                moves.Add(Chess.LegalCoordinates(Chess.Start, moves.ToArray()).OrderBy(m => m).First());
+                e.Send("usermove " + moves[^1], "zob");
+                Assert.EndsWith(Util.Fen(Chess.Position(Chess.Start, moves.ToArray())), e.WaitFor(l => l.StartsWith("zob ")));
             }
         }
 
