@@ -321,13 +321,13 @@ namespace Prirotia.ChessConsole
 
         /// <summary>
         /// This reads stdin lines until "quit" clears running. ReadLine returns null at end of
-        /// input, and ProcessInput ignores null.
+        /// input, which ends the program as "quit" does.
         /// </summary>
         private static void InputThread()
         {
             while (running)
             {
-                ProcessInput(Console.ReadLine());
+                ProcessInput(Console.ReadLine() ?? "quit");
             }
         }
 
@@ -499,10 +499,9 @@ namespace Prirotia.ChessConsole
                         perftArray[ply].captures++;
                     }
 
-                    // in_check[ply] is the check flag of the position this move was made from, so
-                    // the checks and mates counters are credited to the level holding the moves
-                    // into that position.
-                    if (in_check[ply])
+                    // A move that leaves the side to move in check is counted as a check at this
+                    // level, and as a mate when that side has no legal move.
+                    if (b.MyKingIsInCheck())
                     {
                         perftArray[ply].checks++;
                         // HasAMove is only tested at the leaf level, to keep the cost down; mates
@@ -945,9 +944,9 @@ namespace Prirotia.ChessConsole
             if (str == ".")
             {
                 TimeSpan ts = Evaluation.moveTimer.Elapsed;
-                // Only the seconds part of the elapsed time is used, times 100, giving
-                // centiseconds within the current minute. For example, 1 min 12 s reports 1200.
-                int fl_t_ms = ts.Seconds * 100;
+                // The elapsed time is reported in centiseconds. For example, 1 min 12 s reports
+                // 7200.
+                int fl_t_ms = (int)(ts.TotalMilliseconds / 10);
                 long fl_nnodes = Evaluation.nnode;
                 int fl_depth = Evaluation.CurrentSearchDepth;
                 UInt32 ec = Evaluation.MoveToReturn;
@@ -1864,7 +1863,7 @@ namespace Prirotia.ChessConsole
                 Console.WriteLine(" setboard <fen> - set the board to the FEN string");
                 Console.WriteLine(" perft <ply> - compute perft stats for the current position");
                 Console.WriteLine(" divide <ply> - perft for each available move");
-                Console.WriteLine(" test <1-7> - internal perft test suite");
+                Console.WriteLine(" test <1-6> - internal perft test suite");
                 Console.WriteLine(" zob - show current ZOB and FEN for board");
                 Console.WriteLine(" bb <long> - print a board representation for the given ulong");
                 Console.WriteLine(" score - show score for current board");
