@@ -327,7 +327,7 @@ namespace Prirotia.ChessConsole
         {
             while (running)
             {
-                ProcessInput(Console.ReadLine() ?? "quit");
+                ProcessInput(Console.ReadLine());
             }
         }
 
@@ -930,9 +930,10 @@ namespace Prirotia.ChessConsole
         /// </summary>
         private static void ProcessInput(string str)
         {
+            // End of input ends the program as "quit" does.
             if (str == null)
             {
-                return;
+                str = "quit";
             }
 
             if (str == "isready")
