@@ -85,7 +85,7 @@ namespace Prirotia.Chess
             // only runs while the game is still in progress.
             if (!GameBoard.NewSufficientMaterial())
             {
-                GameBoard.GameState = GameStatus.Drawn;
+                GameBoard.GameState = GameStatus.Draw;
                 GameBoard.DrawType = Board.DrawTypeEnum.InsufficientMaterial;
             }
             entry.time = TotalTicks;
@@ -153,7 +153,7 @@ namespace Prirotia.Chess
                 }
                 else
                 {
-                    GameBoard.GameState = GameStatus.StaleMate;
+                    GameBoard.GameState = GameStatus.Stalemate;
                 }
                 return;
             }

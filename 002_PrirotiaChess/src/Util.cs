@@ -109,24 +109,24 @@ namespace Prirotia.Chess {
         }
 		
 		/// <summary>
-		/// Square 4 is e8 and 60 is e1 in the a8 = 0 numbering. Any colour other than BLACK,
-		/// including NONE, gets the white square.
+		/// Square 4 is e8 and 60 is e1 in the a8 = 0 numbering. Any colour other than Black,
+		/// including None, gets the white square.
 		/// </summary>
 		public static byte KingSquare(PlayerColor c) {
-            if (c == PlayerColor.BLACK)
+            if (c == PlayerColor.Black)
                 return (byte)4;
             else
                 return (byte)60;
         }
 
 		/// <summary>
-		/// NONE maps to BLACK, because only BLACK is tested.
+		/// None maps to Black, because only Black is tested.
 		/// </summary>
 		public static PlayerColor Enemy(PlayerColor c) {
-            if (c == PlayerColor.BLACK)
-                return PlayerColor.WHITE;
+            if (c == PlayerColor.Black)
+                return PlayerColor.White;
             else
-                return PlayerColor.BLACK;
+                return PlayerColor.Black;
         }
 
         /// <summary>
@@ -141,16 +141,16 @@ namespace Prirotia.Chess {
                 board.ClearSquare(i);
             }
 
-            // NONE followed by WHITE leaves white to move whenever the text has no side-to-move
+            // None followed by White leaves white to move whenever the text has no side-to-move
             // field, and clears any earlier turn state.
-            board.SetWhosTurn(PlayerColor.NONE);
+            board.SetWhosTurn(PlayerColor.None);
             board.PieceZob = 0;
             board.CastleBK = false;
             board.CastleBQ = false;
             board.CastleWK = false;
             board.CastleWQ = false;
-            board.SetWhosTurn(PlayerColor.WHITE);
-            board.EnPassantColor = PlayerColor.NONE;
+            board.SetWhosTurn(PlayerColor.White);
+            board.EnPassantColor = PlayerColor.None;
             board.EnPassantSquare = 0;
             board.CapturedSquare = 0;
 
@@ -185,52 +185,52 @@ namespace Prirotia.Chess {
                     else if ((c == '8') && (pos < 56))
                         pos += 8;
                     else if (c == 'P') {
-                        board.DoPiece(PieceType.PAWN, PlayerColor.WHITE, pos);
+                        board.DoPiece(PieceType.Pawn, PlayerColor.White, pos);
                         pos++;
                     }
                     else if (c == 'N') {
-                        board.DoPiece(PieceType.KNIGHT, PlayerColor.WHITE, pos);
+                        board.DoPiece(PieceType.Knight, PlayerColor.White, pos);
                         pos++;
                     }
                     else if (c == 'B') {
-                        board.DoPiece(PieceType.BISHOP, PlayerColor.WHITE, pos);
+                        board.DoPiece(PieceType.Bishop, PlayerColor.White, pos);
                         pos++;
                     }
                     else if (c == 'R') {
-                        board.DoPiece(PieceType.ROOK, PlayerColor.WHITE, pos);
+                        board.DoPiece(PieceType.Rook, PlayerColor.White, pos);
                         pos++;
                     }
                     else if (c == 'Q') {
-                        board.DoPiece(PieceType.QUEEN, PlayerColor.WHITE, pos);
+                        board.DoPiece(PieceType.Queen, PlayerColor.White, pos);
                         pos++;
                     }
 
                     else if (c == 'K') {
-                        board.DoPiece(PieceType.KING, PlayerColor.WHITE, pos);
+                        board.DoPiece(PieceType.King, PlayerColor.White, pos);
                         pos++;
                     }
                     else if (c == 'p') {
-                        board.DoPiece(PieceType.PAWN, PlayerColor.BLACK, pos);
+                        board.DoPiece(PieceType.Pawn, PlayerColor.Black, pos);
                         pos++;
                     }
                     else if (c == 'n') {
-                        board.DoPiece(PieceType.KNIGHT, PlayerColor.BLACK, pos);
+                        board.DoPiece(PieceType.Knight, PlayerColor.Black, pos);
                         pos++;
                     }
                     else if (c == 'b') {
-                        board.DoPiece(PieceType.BISHOP, PlayerColor.BLACK, pos);
+                        board.DoPiece(PieceType.Bishop, PlayerColor.Black, pos);
                         pos++;
                     }
                     else if (c == 'r') {
-                        board.DoPiece(PieceType.ROOK, PlayerColor.BLACK, pos);
+                        board.DoPiece(PieceType.Rook, PlayerColor.Black, pos);
                         pos++;
                     }
                     else if (c == 'q') {
-                        board.DoPiece(PieceType.QUEEN, PlayerColor.BLACK, pos);
+                        board.DoPiece(PieceType.Queen, PlayerColor.Black, pos);
                         pos++;
                     }
                     else if (c == 'k') {
-                        board.DoPiece(PieceType.KING, PlayerColor.BLACK, pos);
+                        board.DoPiece(PieceType.King, PlayerColor.Black, pos);
                         pos++;
                     }
 
@@ -242,10 +242,10 @@ namespace Prirotia.Chess {
             if (fenCodes.Length > 1) {
                 string whosTurn = fenCodes[1];
                 if (whosTurn == "w") {
-                    board.SetWhosTurn(PlayerColor.WHITE);
+                    board.SetWhosTurn(PlayerColor.White);
                 }
                 else if (whosTurn == "b") {
-                    board.SetWhosTurn(PlayerColor.BLACK);
+                    board.SetWhosTurn(PlayerColor.Black);
                 }
             }
             #endregion
@@ -257,10 +257,10 @@ namespace Prirotia.Chess {
 
                 foreach (char c in CasteRights) {
                     if (c == 'K') {
-                        if (board.GetPieceType(60) == PieceType.KING
-                            && board.GetPieceColor(60) == PlayerColor.WHITE
-                            && board.GetPieceColor(63) == PlayerColor.WHITE
-                            && board.GetPieceType(63) == PieceType.ROOK) {
+                        if (board.GetPieceType(60) == PieceType.King
+                            && board.GetPieceColor(60) == PlayerColor.White
+                            && board.GetPieceColor(63) == PlayerColor.White
+                            && board.GetPieceType(63) == PieceType.Rook) {
                             // The right is granted only if the white king and rook actually stand
                             // on their home squares (60 and 63). A castling letter in the text
                             // that does not match the pieces is ignored.
@@ -269,29 +269,29 @@ namespace Prirotia.Chess {
                         }
                     }
                     else if (c == 'Q') {
-                        if (board.GetPieceType(60) == PieceType.KING
-                            && board.GetPieceColor(60) == PlayerColor.WHITE
-                            && board.GetPieceColor(56) == PlayerColor.WHITE
-                            && board.GetPieceType(56) == PieceType.ROOK) {
+                        if (board.GetPieceType(60) == PieceType.King
+                            && board.GetPieceColor(60) == PlayerColor.White
+                            && board.GetPieceColor(56) == PlayerColor.White
+                            && board.GetPieceType(56) == PieceType.Rook) {
                             board.PieceZob ^= zobKeys[769];
                             board.CastleWQ = true;
                         }
                     }
                     else if (c == 'k') {
-                        if (board.GetPieceType(4) == PieceType.KING
-                            && board.GetPieceColor(4) == PlayerColor.BLACK
-                            && board.GetPieceColor(7) == PlayerColor.BLACK
-                            && board.GetPieceType(7) == PieceType.ROOK)
+                        if (board.GetPieceType(4) == PieceType.King
+                            && board.GetPieceColor(4) == PlayerColor.Black
+                            && board.GetPieceColor(7) == PlayerColor.Black
+                            && board.GetPieceType(7) == PieceType.Rook)
                         {
 						board.PieceZob ^= zobKeys[770];
                             board.CastleBK = true;
                         }
                     }
                     else if (c == 'q')
-                        if (board.GetPieceType(4) == PieceType.KING
-                            && board.GetPieceColor(4) == PlayerColor.BLACK
-                            && board.GetPieceColor(0) == PlayerColor.BLACK
-                            && board.GetPieceType(0) == PieceType.ROOK) {
+                        if (board.GetPieceType(4) == PieceType.King
+                            && board.GetPieceColor(4) == PlayerColor.Black
+                            && board.GetPieceColor(0) == PlayerColor.Black
+                            && board.GetPieceType(0) == PieceType.Rook) {
 						board.PieceZob ^= zobKeys[771];
                             board.CastleBQ = true;
                         }
@@ -306,69 +306,69 @@ namespace Prirotia.Chess {
 
                 // Square indices run from a8 = 0 to h1 = 63, so rank 3 is row 5: a3 = 5 * 8 + 0 =
                 // 40. A third-rank target means white has just double-stepped, which is why the
-                // colour is WHITE. Any other text, including "-", leaves en passant cleared.
+                // colour is White. Any other text, including "-", leaves en passant cleared.
                 if (e == "a3") {
-                    board.EnPassantColor = PlayerColor.WHITE;
+                    board.EnPassantColor = PlayerColor.White;
                     board.EnPassantSquare = 40;
                 }
                 else if (e == "b3") {
-                    board.EnPassantColor = PlayerColor.WHITE;
+                    board.EnPassantColor = PlayerColor.White;
                     board.EnPassantSquare = 41;
                 }
                 else if (e == "c3") {
-                    board.EnPassantColor = PlayerColor.WHITE;
+                    board.EnPassantColor = PlayerColor.White;
                     board.EnPassantSquare = 42;
                 }
                 else if (e == "d3") {
-                    board.EnPassantColor = PlayerColor.WHITE;
+                    board.EnPassantColor = PlayerColor.White;
                     board.EnPassantSquare = 43;
                 }
                 else if (e == "e3") {
-                    board.EnPassantColor = PlayerColor.WHITE;
+                    board.EnPassantColor = PlayerColor.White;
                     board.EnPassantSquare = 44;
                 }
                 else if (e == "f3") {
-                    board.EnPassantColor = PlayerColor.WHITE;
+                    board.EnPassantColor = PlayerColor.White;
                     board.EnPassantSquare = 45;
                 }
                 else if (e == "g3") {
-                    board.EnPassantColor = PlayerColor.WHITE;
+                    board.EnPassantColor = PlayerColor.White;
                     board.EnPassantSquare = 46;
                 }
                 else if (e == "h3") {
-                    board.EnPassantColor = PlayerColor.WHITE;
+                    board.EnPassantColor = PlayerColor.White;
                     board.EnPassantSquare = 47;
                 }
                 else if (e == "a6") {
-                    board.EnPassantColor = PlayerColor.BLACK;
+                    board.EnPassantColor = PlayerColor.Black;
                     board.EnPassantSquare = 16;
                 }
                 else if (e == "b6") {
-                    board.EnPassantColor = PlayerColor.BLACK;
+                    board.EnPassantColor = PlayerColor.Black;
                     board.EnPassantSquare = 17;
                 }
                 else if (e == "c6") {
-                    board.EnPassantColor = PlayerColor.BLACK;
+                    board.EnPassantColor = PlayerColor.Black;
                     board.EnPassantSquare = 18;
                 }
                 else if (e == "d6") {
-                    board.EnPassantColor = PlayerColor.BLACK;
+                    board.EnPassantColor = PlayerColor.Black;
                     board.EnPassantSquare = 19;
                 }
                 else if (e == "e6") {
-                    board.EnPassantColor = PlayerColor.BLACK;
+                    board.EnPassantColor = PlayerColor.Black;
                     board.EnPassantSquare = 20;
                 }
                 else if (e == "f6") {
-                    board.EnPassantColor = PlayerColor.BLACK;
+                    board.EnPassantColor = PlayerColor.Black;
                     board.EnPassantSquare = 21;
                 }
                 else if (e == "g6") {
-                    board.EnPassantColor = PlayerColor.BLACK;
+                    board.EnPassantColor = PlayerColor.Black;
                     board.EnPassantSquare = 22;
                 }
                 else if (e == "h6") {
-                    board.EnPassantColor = PlayerColor.BLACK;
+                    board.EnPassantColor = PlayerColor.Black;
                     board.EnPassantSquare = 23;
                 }
             }
@@ -397,7 +397,7 @@ namespace Prirotia.Chess {
                 // must be parsed before this point for the black adjustment to apply.
                 board.MoveCounter = (Convert.ToInt32(moveNo) - 1) * 2;
 
-                if (board.WhosTurn == PlayerColor.BLACK)
+                if (board.WhosTurn == PlayerColor.Black)
                     board.MoveCounter++;
             }
             #endregion
@@ -424,9 +424,9 @@ namespace Prirotia.Chess {
             // A king moving exactly two squares along its rank can only be castling, so it is
             // written as O-O or O-O-O instead of from/to notation. The side is taken from the
             // board's side to move, so the board must still be in the position before the move.
-            if (board.GetPieceType(from) == PieceType.KING && (Math.Abs(from - to) == 2)) //probably castle
+            if (board.GetPieceType(from) == PieceType.King && (Math.Abs(from - to) == 2)) //probably castle
             {
-                if (board.WhosTurn == PlayerColor.WHITE) {
+                if (board.WhosTurn == PlayerColor.White) {
                     if (to == 58) {
                         return "O-O-O";
                     }
@@ -445,20 +445,20 @@ namespace Prirotia.Chess {
 
             }
 
-            // Indexed by the PieceType value, so this order must match the enum: KING, QUEEN,
-            // ROOK, BISHOP, KNIGHT. A pawn never indexes it because pawns get no letter.
+            // Indexed by the PieceType value, so this order must match the enum: King, Queen,
+            // Rook, Bishop, Knight. A pawn never indexes it because pawns get no letter.
             string[] types = { "K", "Q", "R", "B", "N" };
 
 
             string san = "";
-            if (board.GetPieceType(from) != PieceType.PAWN)
+            if (board.GetPieceType(from) != PieceType.Pawn)
                 san += types[(int)board.GetPieceType(from)];
 
             // Both the origin and the target square are written, so the result is long-form
             // notation (for example Ne2xf4) and no ambiguity resolution is needed.
             san += dMove.From.ToString();
 
-            if (board.GetPieceType(to) != PieceType.EMPTY)
+            if (board.GetPieceType(to) != PieceType.None)
                 san += "x";
 
             san += dMove.To.ToString();
@@ -487,8 +487,8 @@ namespace Prirotia.Chess {
             for (int i = 0; i < 64; i++) {
                 PlayerColor pc = board.GetPieceColor(i);
                 PieceType pt = board.GetPieceType(i);
-                // Empty squares are recognised by a colour of NONE and contribute nothing.
-                if (pc != PlayerColor.NONE) {
+                // Empty squares are recognised by a colour of None and contribute nothing.
+                if (pc != PlayerColor.None) {
                     // Keys 0 to 767 hold one key per colour, type and square, laid out as (colour
                     // * 6 + type) * 64 + square. For example, colour 1, type 2 on square 10 gives
                     // (6 + 2) * 64 + 10 = 522. Changing the enum values would change every key.
@@ -519,7 +519,7 @@ namespace Prirotia.Chess {
 
             // Only the file of the en passant square is hashed, so two boards that differ only in
             // the rank of that square get the same key. A square of 0 counts as no en passant.
-            if (board.EnPassantColor != PlayerColor.NONE && board.EnPassantSquare > 0) //en passant Possible
+            if (board.EnPassantColor != PlayerColor.None && board.EnPassantSquare > 0) //en passant Possible
             {
                 int file = board.EnPassantSquare % 8;
                 key ^= zobKeys[772 + file];
@@ -527,7 +527,7 @@ namespace Prirotia.Chess {
 
             // The side-to-move key is XORed only when white is to move, so a black-to-move
             // position carries no side key at all.
-            if (board.WhosTurn == PlayerColor.WHITE)
+            if (board.WhosTurn == PlayerColor.White)
                 key ^= zobKeys[780];
 
             return key;
@@ -563,12 +563,12 @@ namespace Prirotia.Chess {
 
             for (byte i = 0; i < 64; ++i) {
                 byte position = i;
-                if (board.GetPieceType(position) != PieceType.EMPTY) {
+                if (board.GetPieceType(position) != PieceType.None) {
                     if (num > 0) {
                         text += ((int)num).ToString();
                         num = 0;
                     }
-                    if (board.GetPieceColor(position) == PlayerColor.BLACK)
+                    if (board.GetPieceColor(position) == PlayerColor.Black)
                         text += FenType(board.GetPieceType(position)).ToLower();
                     else
                         text += FenType(board.GetPieceType(position));
@@ -593,7 +593,7 @@ namespace Prirotia.Chess {
                 text = text.TrimEnd('/');
             }
 
-            if (board.WhosTurn == PlayerColor.WHITE)
+            if (board.WhosTurn == PlayerColor.White)
                 text += " w ";
             else
                 text += " b ";
@@ -676,7 +676,7 @@ namespace Prirotia.Chess {
         /// same as the king's.
         /// </summary>
         private static string FenType(PieceType kind) {
-            if (kind == PieceType.KNIGHT)
+            if (kind == PieceType.Knight)
                 return "N";
             else
                 return kind.ToString().ToUpper().Substring(0, 1);
@@ -874,35 +874,35 @@ namespace Prirotia.Chess {
 		/// back rank and 56 to 63 white's.
 		/// </summary>
 		public static void SetupBoard(Board b) {
-            b.SetWhosTurn(PlayerColor.WHITE);
+            b.SetWhosTurn(PlayerColor.White);
 
             b.PieceZob ^= zobKeys[768];
             b.PieceZob ^= zobKeys[769];
             b.PieceZob ^= zobKeys[770];
             b.PieceZob ^= zobKeys[771];
 
-            DoPiece(b, PieceType.ROOK, PlayerColor.BLACK, 0);
-            DoPiece(b, PieceType.KNIGHT, PlayerColor.BLACK, 1);
-            DoPiece(b, PieceType.BISHOP, PlayerColor.BLACK, 2);
-            DoPiece(b, PieceType.QUEEN, PlayerColor.BLACK, 3);
-            DoPiece(b, PieceType.KING, PlayerColor.BLACK, 4);
-            DoPiece(b, PieceType.BISHOP, PlayerColor.BLACK, 5);
-            DoPiece(b, PieceType.KNIGHT, PlayerColor.BLACK, 6);
-            DoPiece(b, PieceType.ROOK, PlayerColor.BLACK, 7);
+            DoPiece(b, PieceType.Rook, PlayerColor.Black, 0);
+            DoPiece(b, PieceType.Knight, PlayerColor.Black, 1);
+            DoPiece(b, PieceType.Bishop, PlayerColor.Black, 2);
+            DoPiece(b, PieceType.Queen, PlayerColor.Black, 3);
+            DoPiece(b, PieceType.King, PlayerColor.Black, 4);
+            DoPiece(b, PieceType.Bishop, PlayerColor.Black, 5);
+            DoPiece(b, PieceType.Knight, PlayerColor.Black, 6);
+            DoPiece(b, PieceType.Rook, PlayerColor.Black, 7);
 
-            DoPiece(b, PieceType.ROOK, PlayerColor.WHITE, 56);
-            DoPiece(b, PieceType.KNIGHT, PlayerColor.WHITE, 57);
-            DoPiece(b, PieceType.BISHOP, PlayerColor.WHITE, 58);
-            DoPiece(b, PieceType.QUEEN, PlayerColor.WHITE, 59);
-            DoPiece(b, PieceType.KING, PlayerColor.WHITE, 60);
-            DoPiece(b, PieceType.BISHOP, PlayerColor.WHITE, 61);
-            DoPiece(b, PieceType.KNIGHT, PlayerColor.WHITE, 62);
-            DoPiece(b, PieceType.ROOK, PlayerColor.WHITE, 63);
+            DoPiece(b, PieceType.Rook, PlayerColor.White, 56);
+            DoPiece(b, PieceType.Knight, PlayerColor.White, 57);
+            DoPiece(b, PieceType.Bishop, PlayerColor.White, 58);
+            DoPiece(b, PieceType.Queen, PlayerColor.White, 59);
+            DoPiece(b, PieceType.King, PlayerColor.White, 60);
+            DoPiece(b, PieceType.Bishop, PlayerColor.White, 61);
+            DoPiece(b, PieceType.Knight, PlayerColor.White, 62);
+            DoPiece(b, PieceType.Rook, PlayerColor.White, 63);
 
             // Black pawns go on 8 to 15 (rank 7) and white pawns on 48 to 55 (rank 2).
             for (int i = 0; i < 8; i++) {
-                DoPiece(b, PieceType.PAWN, PlayerColor.BLACK, i + 8);
-                DoPiece(b, PieceType.PAWN, PlayerColor.WHITE, i + 48);
+                DoPiece(b, PieceType.Pawn, PlayerColor.Black, i + 8);
+                DoPiece(b, PieceType.Pawn, PlayerColor.White, i + 48);
             }
         }
         #endregion

@@ -733,9 +733,9 @@ namespace Prirotia.ChessConsole
                             if (gm.GameBoard.MyKingIsInCheck())
                             {
                                 r = MoveResult.GameOverCheckmate;
-                                // Every checkmate is recorded as WhiteCheckmate, whichever side
-                                // was mated, and the tally below only counts checkmates.
-                                gm.GameBoard.GameState = GameStatus.WhiteCheckmate;
+                                // Checkmate is recorded whichever side was mated, and the
+                                // tally below only counts checkmates.
+                                gm.GameBoard.GameState = GameStatus.Checkmate;
                                 break;
                             }
                             else
@@ -779,7 +779,7 @@ namespace Prirotia.ChessConsole
                             if (gm.GameBoard.MyKingIsInCheck())
                             {
                                 r = MoveResult.GameOverCheckmate;
-                                gm.GameBoard.GameState = GameStatus.WhiteCheckmate;
+                                gm.GameBoard.GameState = GameStatus.Checkmate;
                             }
                             else
                             {
@@ -799,9 +799,9 @@ namespace Prirotia.ChessConsole
                             gm.GameBoard.GameState = GameStatus.Draw;
                     }
 
-                } while (gm.GameBoard.GameState == GameStatus.Normal);
+                } while (gm.GameBoard.GameState == GameStatus.InProgress);
 
-                if (gm.GameBoard.GameState == GameStatus.WhiteCheckmate)
+                if (gm.GameBoard.GameState == GameStatus.Checkmate)
                 {
                     checkmate++;
                 }
@@ -2409,7 +2409,7 @@ namespace Prirotia.ChessConsole
                                 if (gm.GameBoard.MyKingIsInCheck())
                                 {
                                     worked = MoveResult.GameOverCheckmate;
-                                    gm.GameBoard.GameState = GameStatus.WhiteCheckmate;
+                                    gm.GameBoard.GameState = GameStatus.Checkmate;
                                 }
                                 else
                                 {
@@ -2428,9 +2428,9 @@ namespace Prirotia.ChessConsole
                         }
                         // An ending or a result token closes the game: the tally is taken, a fresh
                         // Game replaces the board, and the rest of the line is skipped.
-                        if (gm.GameBoard.GameState != GameStatus.Normal || showEndGame)
+                        if (gm.GameBoard.GameState != GameStatus.InProgress || showEndGame)
                         {
-                            if (gm.GameBoard.GameState == GameStatus.WhiteCheckmate)
+                            if (gm.GameBoard.GameState == GameStatus.Checkmate)
                                 checkmate++;
                             else if (gm.GameBoard.GameState == GameStatus.Stalemate)
                             {

@@ -2,8 +2,7 @@ namespace Prirotia.Chess.Common
 {
     /// <summary>
     /// Kind of a piece. The numbers index the SAN letters, the hash keys and the bitboards, and
-    /// fill the 3-bit move fields, where None (6) means no capture or no promotion. The upper-case
-    /// names are the same values under the names Util uses.
+    /// fill the 3-bit move fields, where None (6) means no capture or no promotion.
     /// </summary>
     public enum PieceType
     {
@@ -14,13 +13,6 @@ namespace Prirotia.Chess.Common
         Knight = 4,
         Pawn = 5,
         None = 6,
-        Undefined = 7,
-        KING = King,
-        QUEEN = Queen,
-        ROOK = Rook,
-        BISHOP = Bishop,
-        KNIGHT = Knight,
-        PAWN = Pawn,
-        EMPTY = None
+        Undefined = 7
     }
 }

@@ -1,17 +1,13 @@
 namespace Prirotia.Chess.Common
 {
     /// <summary>
-    /// Side of a piece or of the player to move; the value indexes the per-colour tables. The
-    /// upper-case names are the same values under the names Util uses.
+    /// Side of a piece or of the player to move; the value indexes the per-colour tables.
     /// </summary>
     public enum PlayerColor
     {
         White = 0,
         Black = 1,
         None = 2,
-        Undefined = 3,
-        WHITE = White,
-        BLACK = Black,
-        NONE = None
+        Undefined = 3
     }
 }

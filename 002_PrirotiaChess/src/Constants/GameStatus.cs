@@ -1,17 +1,13 @@
 namespace Prirotia.Chess.Constants
 {
     /// <summary>
-    /// State of a game; each state also carries the name the console uses for it.
+    /// State of a game.
     /// </summary>
     public enum GameStatus
     {
         InProgress,
-        Drawn,
+        Draw,
         Checkmate,
-        StaleMate,
-        Normal = InProgress,
-        Draw = Drawn,
-        WhiteCheckmate = Checkmate,
-        Stalemate = StaleMate
+        Stalemate
     }
 }
