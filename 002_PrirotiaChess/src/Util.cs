@@ -27,15 +27,15 @@ namespace Prirotia.Chess {
         {
             int row = integer / 8;
             int col = integer % 8;
-            bool flag = false;
+            bool isDark = false;
             
 			if (col%2 > 0)
-                flag = true;
+                isDark = true;
             
 			if (row%2 > 0)
-                flag = !flag;
+                isDark = !isDark;
             
-			return flag;
+			return isDark;
         }
 		
 		public static Square[] Squares {
@@ -55,23 +55,23 @@ namespace Prirotia.Chess {
 		/// <summary>
 		/// Reads text such as "e4": file 'e' gives 4, and rank 4 gives row 8 - 4 = 4, so the index
 		/// is 4 * 8 + 4 = 36. A file outside a to h falls back to the a-file. A rank that cannot be
-		/// parsed leaves the result at square 0. The string must have at least two characters,
-		/// otherwise Substring throws before the catch can help.
+		/// parsed leaves the result at square 0. The string must not be empty, otherwise Substring
+		/// throws before the catch can help.
 		/// </summary>
 		public static Square Square(string s) {
-            Char temp = Convert.ToChar(s.ToLower().Substring(0, 1));
-            int j2 = temp - 97;
-            if (j2 < 0 || j2 > 7)
-                j2 = 0;
-            int i1 = 0;
-            int j1 = 0;
+            Char fileChar = Convert.ToChar(s.ToLower().Substring(0, 1));
+            int col = fileChar - 'a';
+            if (col < 0 || col > 7)
+                col = 0;
+            int row = 0;
+            int index = 0;
             try {
-                i1 = Convert.ToInt32(s.Substring(1, 1));
-                i1 = 8 - i1;
-                j1 = i1 * 8 + j2;
+                row = Convert.ToInt32(s.Substring(1, 1));
+                row = 8 - row;
+                index = row * 8 + col;
             }
             catch { }
-            return sqrs[j1];
+            return sqrs[index];
         }
         
 		/// <summary>
@@ -79,17 +79,16 @@ namespace Prirotia.Chess {
 		/// dictionary indexer throws KeyNotFoundException.
 		/// </summary>
 		public static Square Square(ulong u) {
-            int num = map[u];
-            return sqrs[num];
+            return sqrs[map[u]];
         }
 		
 		/// <summary>
 		/// An empty list gives 0.
 		/// </summary>
 		public static ulong MergeBBs(List<ulong> list) {
-            ulong result = (ulong)0;
-            foreach (ulong num in list)
-                result |= num;
+            ulong result = 0;
+            foreach (ulong bb in list)
+                result |= bb;
             return result;
         }
 		
@@ -99,7 +98,7 @@ namespace Prirotia.Chess {
 		/// </summary>
 		public static List<ulong> SplitBB(ulong bb) {
             List<ulong> list = new List<ulong>();
-            if (bb == (ulong)0)
+            if (bb == 0)
                 return list;
             for (int i = 0; i < 64; ++i) {
                 if ((bb & sqrs[i].BB) > 0UL)
@@ -114,9 +113,9 @@ namespace Prirotia.Chess {
 		/// </summary>
 		public static byte KingSquare(PlayerColor c) {
             if (c == PlayerColor.Black)
-                return (byte)4;
+                return 4;
             else
-                return (byte)60;
+                return 60;
         }
 
 		/// <summary>
@@ -253,9 +252,9 @@ namespace Prirotia.Chess {
             #region castling rights
             if (fenCodes.Length > 2) {
                 //Just kings and queens nothing fancy
-                string CasteRights = fenCodes[2];
+                string castleRights = fenCodes[2];
 
-                foreach (char c in CasteRights) {
+                foreach (char c in castleRights) {
                     if (c == 'K') {
                         if (board.GetPieceType(60) == PieceType.King
                             && board.GetPieceColor(60) == PlayerColor.White
@@ -465,7 +464,7 @@ namespace Prirotia.Chess {
 
             // A promotion field of 6 means no promotion. Any other value indexes the letter table
             // above, so 0 to 4 are the only promotion values that produce a letter.
-            if (Promote(move) != 6)
+            if (Promote(move) != (uint)PieceType.None)
                 san = san + "=" + types[Promote(move)];
             
             // The check and mate suffix is read from the position after the move, which is made
@@ -492,7 +491,7 @@ namespace Prirotia.Chess {
                     // Keys 0 to 767 hold one key per colour, type and square, laid out as (colour
                     // * 6 + type) * 64 + square. For example, colour 1, type 2 on square 10 gives
                     // (6 + 2) * 64 + 10 = 522. Changing the enum values would change every key.
-                    int index = ((int)(pc) * 6 + (int)(pt)) * 64 + (int)(i);
+                    int index = ((int)pc * 6 + (int)pt) * 64 + i;
                     key ^= zobKeys[index];
                 }
             }
@@ -542,13 +541,9 @@ namespace Prirotia.Chess {
 		public static DMove IntMoveToDMove(uint move) {
             DMove dmove = new DMove();
 
-            Square from = Square(move & 0x0000003F);
-            Square to = Square((move & 0x00000fc0) >> 6);
-
-            PieceType promoteType = (PieceType)((move >> 18) & 7);
-            dmove.From = from;
-            dmove.To = to;
-            dmove.PromoteType = promoteType;
+            dmove.From = Square(move & 0x0000003F);
+            dmove.To = Square((move & 0x00000fc0) >> 6);
+            dmove.PromoteType = (PieceType)((move >> 18) & 7);
 
             return dmove;
         }
@@ -558,81 +553,78 @@ namespace Prirotia.Chess {
         /// squares is flushed as a digit either when a piece appears or at the end of a rank.
         /// </summary>
         public static string Fen(Board board) {
-            string text = string.Empty;
-            byte num = 0;
+            string fen = string.Empty;
+            byte emptyCount = 0;
 
             for (byte i = 0; i < 64; ++i) {
-                byte position = i;
-                if (board.GetPieceType(position) != PieceType.None) {
-                    if (num > 0) {
-                        text += ((int)num).ToString();
-                        num = 0;
+                if (board.GetPieceType(i) != PieceType.None) {
+                    if (emptyCount > 0) {
+                        fen += emptyCount.ToString();
+                        emptyCount = 0;
                     }
-                    if (board.GetPieceColor(position) == PlayerColor.Black)
-                        text += FenType(board.GetPieceType(position)).ToLower();
+                    if (board.GetPieceColor(i) == PlayerColor.Black)
+                        fen += FenType(board.GetPieceType(i)).ToLower();
                     else
-                        text += FenType(board.GetPieceType(position));
+                        fen += FenType(board.GetPieceType(i));
                 }
                 else {
-                    ++num;
+                    ++emptyCount;
                 }
                 // Index 7 mod 8 is the h-file, so this closes a rank. The final rank gets no
                 // separator, and a trailing '/' added after a digit is trimmed below.
                 if (i % 8 == 7) {
-                    if (num > 0) {
-                        text += ((int)num).ToString();
-                        text += "/";
-                        num = 0;
+                    if (emptyCount > 0) {
+                        fen += emptyCount.ToString();
+                        fen += "/";
+                        emptyCount = 0;
                     }
                     else if (i > 0 && i != 63) {
-                        text += "/";
+                        fen += "/";
                     }
                 }
             }
-            if (text.EndsWith("/")) {
-                text = text.TrimEnd('/');
+            if (fen.EndsWith("/")) {
+                fen = fen.TrimEnd('/');
             }
 
             if (board.WhosTurn == PlayerColor.White)
-                text += " w ";
+                fen += " w ";
             else
-                text += " b ";
+                fen += " b ";
 
-            string text2 = " ";
-
-            string text3 = "";
+            string castling = "";
             if (board.CastleWK) {
-                text3 += "K";
+                castling += "K";
             }
             if (board.CastleWQ) {
-                text3 += "Q";
+                castling += "Q";
             }
             if (board.CastleBK) {
-                text3 += "k";
+                castling += "k";
             }
             if (board.CastleBQ) {
-                text3 += "q";
+                castling += "q";
             }
-            if (text3 != "") {
-                text += text3;
+            if (castling != "") {
+                fen += castling;
             }
             else {
-                text += "-";
+                fen += "-";
             }
 
             // Turns the square index back into text. For example, 40 gives file 40 % 8 = 0 ("a")
             // and rank 8 - 40 / 8 = 3, which is "a3". Square 0 is treated as no en passant, the
             // same as in the hash.
             if (board.EnPassantSquare != 0)
-                text += text2 + GetColumnFromByte((byte)((uint)board.EnPassantSquare % 8U)) + (8 - board.EnPassantSquare / 8);
+                fen += " " + GetColumnFromByte((byte)((uint)board.EnPassantSquare % 8U)) + (8 - board.EnPassantSquare / 8);
             else
-                text = text + text2 + "-";
+                fen = fen + " -";
 
             // MoveCounter is the ply count that the reader computes, so it is turned back into
             // the full-move number: ply 19 (move 10, black to move) gives 10.
-            text = text + " " + board.DrawCount + " " + (board.MoveCounter / 2 + 1);
+            fen = fen + " " + board.DrawCount + " " + (board.MoveCounter / 2 + 1);
 
-            return text.Trim();
+            return fen.Trim();
 		}
 		
 		/// <summary>
@@ -854,10 +846,7 @@ namespace Prirotia.Chess {
                 289583259798204531UL, 16848473075756336184UL, 10588749699064655740UL, 12247482376987637379UL, 12065862976371590550UL, 
                 11576431841453417020UL };
             for (int index = 0; index < 64; ++index) {
-                // Assigning through the ref local writes the new Square directly into the array
-                // slot.
-                ref Square local = ref sqrs[index];
-                local = new Square(index);
+                sqrs[index] = new Square(index);
                 map[sqrs[index].BB] = index;
             }
         }
