@@ -87,13 +87,13 @@ namespace Prirotia.Chess
         }
 
         /// <summary>
-        /// Picks the table size for m megabytes. -1 means the smallest size, 8 MB. Sizes are not
-        /// rounded down: only an m that is a key in sizes is accepted. Any other m, including
-        /// values below 8 or above 1024, gives the error message and leaves the tables unchanged.
+        /// Picks the table size for m megabytes. -1 means the smallest size, 8 MB. Any other m is
+        /// rounded down to the largest size in sizes that is not above it; values below 8 or above
+        /// 1024 give the error message and leave the tables unchanged.
         /// </summary>
         public static void SetCacheMegs(int m)
         {
-            int lows = 0;
+            int chosenMegs = 0;
 
             if (m == -1)
             {
@@ -103,26 +103,26 @@ namespace Prirotia.Chess
             {
                 if (entry.Key <= m)
                 {
-                    if (lows > m || lows == 0)
+                    if (chosenMegs > m || chosenMegs == 0)
                     {
-                        lows = entry.Key;
+                        chosenMegs = entry.Key;
                     }
 
                 }
             }
-            if (lows > 0 && m <= 1024)
+            if (chosenMegs > 0 && m <= 1024)
             {
-                var v = sizes[lows];
+                var v = sizes[chosenMegs];
 
                 TransTableSize = (ulong)v[0];
                 TransTableQSize = (ulong)v[1];
 
                 TransTableMask = TransTableSize >> 2 /*(4-way)*/;
                 TransTableQMask = TransTableQSize >> 2/*(4-way)*/;
-                cacheMegs = lows;
+                cacheMegs = chosenMegs;
 
                 Clear();
-                Console.WriteLine("Hash Size set to {0}mb", lows);
+                Console.WriteLine("Hash Size set to {0}mb", chosenMegs);
             }
             else { 
                      Console.WriteLine("Error: (Specified hash size was invalid.  Must be in the range of 8->1024)");
@@ -179,17 +179,16 @@ namespace Prirotia.Chess
                 score = -32767;
             }
             score += 32767;
-            int bucket;
-            bucket = -1;
+            int bucket = -1;
 
-            int bucketo = (int)(4 * (key & TransTableQMask));
+            int bucketStart = (int)(4 * (key & TransTableQMask));
 
             //find a match first.
             for (int i = 0; i < 4; i++)
             {
-                if (TransTableQZob[bucketo + i] == key)
+                if (TransTableQZob[bucketStart + i] == key)
                 {
-                    bucket = bucketo + i;
+                    bucket = bucketStart + i;
                     break;
                 }
             }
@@ -197,19 +196,19 @@ namespace Prirotia.Chess
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    UInt64 data = TransTableQData[bucketo + i];
-                    int aid = ((int)(data >> 48) & (0x1ff));
-                    if ((aid != SearchId))
+                    UInt64 data = TransTableQData[bucketStart + i];
+                    int entrySearchId = (int)(data >> 48) & 0x1ff;
+                    if (entrySearchId != SearchId)
                     {
-                        bucket = bucketo + i;
+                        bucket = bucketStart + i;
                     }
                 }
             }
 
             if (bucket > -1)
             {
-                UInt64 to_store = ((UInt64)(((long)(score)) & 131071) << 21)
-                                | ((UInt64)(((long)(SearchId)) & 511) << 48);
+                UInt64 to_store = ((UInt64)(score & 131071) << 21)
+                                | ((UInt64)(SearchId & 511) << 48);
 
                 TransTableQZob[bucket] = key;
                 TransTableQData[bucket] = to_store;
@@ -233,33 +232,31 @@ namespace Prirotia.Chess
                 score = -32767;
             }
             score += 32767;
-            int bucket;
-            bucket = -1;
+            int bucket = -1;
 
-            int bucketo = (int)(4 * (key & TransTableMask));
+            int bucketStart = (int)(4 * (key & TransTableMask));
 
             //find a match first.
             for (int i = 0; i < 4; i++)
             {
-                if (TransTableZob[bucketo+i] == key)
+                if (TransTableZob[bucketStart+i] == key)
                 {
-                    bucket = bucketo + i;
+                    bucket = bucketStart + i;
                     break;
                 }
             }
             // When no slot has the same key, the shallowest slot from an older search is replaced.
-            // If every slot is from the current search, the shallowest slot overall is replaced,
-            // unless all of them are at depth 255 or more.
+            // If every slot is from the current search, the shallowest slot overall is replaced.
             if (bucket < 0)
             {
                 int minDepth = 99999;
                 for(int i = 0; i< 4; ++i)
                 {
-                    UInt64 data = TransTableData[bucketo + i];
-                    int aid = ((int)(data >> 48) & (0x1ff));
-                    if ((aid != SearchId) && (minDepth > (int)((data >> 38) & 0xff)))
+                    UInt64 data = TransTableData[bucketStart + i];
+                    int entrySearchId = (int)(data >> 48) & 0x1ff;
+                    if ((entrySearchId != SearchId) && (minDepth > (int)((data >> 38) & 0xff)))
                     {
-                        bucket = bucketo + i;
+                        bucket = bucketStart + i;
                         minDepth = (int)((data >> 38) & 0xff);
                     }
                 }
@@ -268,11 +265,11 @@ namespace Prirotia.Chess
                 {
                     for (int i = 0; i < 4; ++i)
                     {
-                        UInt64 data = TransTableData[bucketo + i];
+                        UInt64 data = TransTableData[bucketStart + i];
                         if (minDepth > (int)((data >> 38) & 0xff))
                         {
                             minDepth = (int)((data >> 38) & 0xff);
-                            bucket = bucketo + i;
+                            bucket = bucketStart + i;
 
                         }
                     }
@@ -281,11 +278,11 @@ namespace Prirotia.Chess
 
             if (bucket > -1)
             {
-                UInt64 to_store = ((UInt64)(move) & (uint)0x1FFFFF)
-                                | ((UInt64)(((long)(score)) & 131071) << 21)
-                                | ((UInt64)(((long)(depth)) & 0xff) << 38)
-                                | ((UInt64)(((long)type) & 3) << 46)
-                                | ((UInt64)(((long)(SearchId)) & 511) << 48);
+                UInt64 to_store = (move & 0x1FFFFF)
+                                | ((UInt64)(score & 131071) << 21)
+                                | ((UInt64)(depth & 0xff) << 38)
+                                | ((UInt64)((int)type & 3) << 46)
+                                | ((UInt64)(SearchId & 511) << 48);
 
                 TransTableZob[bucket] = key;
                 TransTableData[bucket] = to_store;
