@@ -37,7 +37,7 @@ namespace Prirotia.Chess
                 int col = (integer % 8);
                 bool isdark = false;
 
-                // A square is dark when col and row have the same parity: square 0 gives false,
+                // A square is dark when col and row have different parity: square 0 gives false,
                 // square 1 gives true.
                 if (col % 2 > 0)
                 {

@@ -29,16 +29,16 @@ namespace Prirotia.Chess.Pieces
                     {
                         int c = col + 1;
                         int r = row + 1;
-                        Boolean cont = false;
+                        Boolean atEdge = false;
                         // If the first step already lands on an edge, the ray stops at one square.
                         if (r == 7 || c == 7)
                         {
-                            cont = true;
+                            atEdge = true;
                         }
 
                         // Steps until either the last row or the last column is reached; from
                         // square 9 (row 1, col 1) it adds 27, 36, 45, 54 and 63 after 18.
-                        while (cont == false)
+                        while (atEdge == false)
                         {
                             r++;
                             c++;
@@ -46,7 +46,7 @@ namespace Prirotia.Chess.Pieces
                             rightup.Add(Util.Squares[(r * 8) + c]);
                             if (r == 7 || c == 7)
                             {
-                                cont = true;
+                                atEdge = true;
                             }
                         }
                     }
@@ -63,14 +63,14 @@ namespace Prirotia.Chess.Pieces
                     {
                         int c = col - 1;
                         int r = row + 1;
-                        Boolean cont = false;
+                        Boolean atEdge = false;
                         // Up-left stops at row 7 or col 0, whichever comes first.
                         if (r == 7 || c == 0)
                         {
-                            cont = true;
+                            atEdge = true;
                         }
 
-                        while (cont == false)
+                        while (atEdge == false)
                         {
                             r++;
                             c--;
@@ -78,7 +78,7 @@ namespace Prirotia.Chess.Pieces
                             leftup.Add(Util.Squares[(r * 8) + c]);
                             if (r == 7 || c == 0)
                             {
-                                cont = true;
+                                atEdge = true;
                             }
                         }
                     }
@@ -98,14 +98,14 @@ namespace Prirotia.Chess.Pieces
                     {
                         int c = col + 1;
                         int r = row - 1;
-                        Boolean cont = false;
+                        Boolean atEdge = false;
                         // Down-right stops at row 0 or col 7.
                         if (r == 0 || c == 7)
                         {
-                            cont = true;
+                            atEdge = true;
                         }
 
-                        while (cont == false)
+                        while (atEdge == false)
                         {
                             r--;
                             c++;
@@ -113,7 +113,7 @@ namespace Prirotia.Chess.Pieces
                             rightdown.Add(Util.Squares[(r * 8) + c]);
                             if (r == 0 || c == 7)
                             {
-                                cont = true;
+                                atEdge = true;
                             }
                         }
                     }
@@ -130,14 +130,14 @@ namespace Prirotia.Chess.Pieces
                     {
                         int c = col - 1;
                         int r = row - 1;
-                        Boolean cont = false;
+                        Boolean atEdge = false;
                         // Down-left stops at row 0 or col 0.
                         if (r == 0 || c == 0)
                         {
-                            cont = true;
+                            atEdge = true;
                         }
 
-                        while (cont == false)
+                        while (atEdge == false)
                         {
                             r--;
                             c--;
@@ -145,7 +145,7 @@ namespace Prirotia.Chess.Pieces
                             leftdown.Add(Util.Squares[(r * 8) + c]);
                             if (r == 0 || c == 0)
                             {
-                                cont = true;
+                                atEdge = true;
                             }
                         }
                     }

@@ -62,87 +62,87 @@ namespace Prirotia.Chess.Pieces
       // second run would double every list.
       foreach (var square in Util.Squares)
       {
-        ((PawnMove)Generator).Generate((Square)square, PlayerColor.White);
+        ((PawnMove)Generator).Generate(square, PlayerColor.White);
         // One Generator object serves every square and colour, so each result goes into a new
         // outer list right after its Generate call, before the next call.
         movedb.Add(new List<List<UInt64>>(Generator.Moves));
 
-        ((PawnAttackMove)AGenerator).Generate((Square)square, PlayerColor.White);
+        ((PawnAttackMove)AGenerator).Generate(square, PlayerColor.White);
         movedba.Add(new List<List<UInt64>>(AGenerator.Moves));
 
-        ((PawnMove)Generator).Generate((Square)square, PlayerColor.Black);
+        ((PawnMove)Generator).Generate(square, PlayerColor.Black);
         black_movedb.Add(new List<List<UInt64>>(Generator.Moves));
 
-        ((PawnAttackMove)AGenerator).Generate((Square)square, PlayerColor.Black);
+        ((PawnAttackMove)AGenerator).Generate(square, PlayerColor.Black);
         black_movedba.Add(new List<List<UInt64>>(AGenerator.Moves));
       }
 
       {
         // The counter i stands for the from-square: it is the entry's position in the outer list.
         // A byte holds it because there are 64 squares at most.
-        var i = (byte)0;
-        foreach (List<List<ulong>> movedb_ in black_movedb)
+        byte i = 0;
+        foreach (List<List<ulong>> mlist in black_movedb)
         {
-          var movedbj = new List<List<NewMove>>();
-          foreach (List<ulong> movedbi_ in movedb_)
+          var nmlists = new List<List<NewMove>>();
+          foreach (List<ulong> bmlist in mlist)
           {
-            var movedbik = new List<NewMove>();
-            foreach (ulong movedbik_ in movedbi_)
-              movedbik.Add(new NewMove(i, (byte)Util.Square(movedbik_)));
-            movedbj.Add(movedbik);
+            var nlist = new List<NewMove>();
+            foreach (ulong bm in bmlist)
+              nlist.Add(new NewMove(i, Util.Square(bm)));
+            nmlists.Add(nlist);
           }
-          black_movedbi.Add(movedbj);
+          black_movedbi.Add(nmlists);
           i++;
         }
       }
 
       {
-        var i = (byte)0;
-        foreach (List<List<ulong>> movedb_ in movedb)
+        byte i = 0;
+        foreach (List<List<ulong>> mlist in movedb)
         {
-          var movedbj = new List<List<NewMove>>();
-          foreach (List<ulong> movedbi_ in movedb_)
+          var nmlists = new List<List<NewMove>>();
+          foreach (List<ulong> bmlist in mlist)
           {
-            var movedbik = new List<NewMove>();
-            foreach (ulong movedbik_ in movedbi_)
-              movedbik.Add(new NewMove(i, (byte)Util.Square(movedbik_)));
-            movedbj.Add(movedbik);
+            var nlist = new List<NewMove>();
+            foreach (ulong bm in bmlist)
+              nlist.Add(new NewMove(i, Util.Square(bm)));
+            nmlists.Add(nlist);
           }
-          movedbi.Add(movedbj);
+          movedbi.Add(nmlists);
           i++;
         }
       }
 
       {
-        var i = (byte)0;
-        foreach (List<List<ulong>> movedb_ in black_movedba)
+        byte i = 0;
+        foreach (List<List<ulong>> mlist in black_movedba)
         {
-          var movedbj = new List<List<NewMove>>();
-          foreach (List<ulong> movedbi_ in movedb_)
+          var nmlists = new List<List<NewMove>>();
+          foreach (List<ulong> bmlist in mlist)
           {
-            var movedbik = new List<NewMove>();
-            foreach (ulong movedbik_ in movedbi_)
-              movedbik.Add(new NewMove(i, (byte)Util.Square(movedbik_)));
-            movedbj.Add(movedbik);
+            var nlist = new List<NewMove>();
+            foreach (ulong bm in bmlist)
+              nlist.Add(new NewMove(i, Util.Square(bm)));
+            nmlists.Add(nlist);
           }
-          black_movedbai.Add(movedbj);
+          black_movedbai.Add(nmlists);
           i++;
         }
       }
 
       {
-        var i = (byte)0;
-        foreach (List<List<ulong>> movedba_ in movedba)
+        byte i = 0;
+        foreach (List<List<ulong>> mlist in movedba)
         {
-          var movedbj = new List<List<NewMove>>();
-          foreach (var movedbi_ in movedba_)
+          var nmlists = new List<List<NewMove>>();
+          foreach (var bmlist in mlist)
           {
-            var movedbik = new List<NewMove>();
-            foreach (var movedbik_ in movedbi_)
-              movedbik.Add(new NewMove(i, (byte)Util.Square(movedbik_)));
-            movedbj.Add(movedbik);
+            var nlist = new List<NewMove>();
+            foreach (var bm in bmlist)
+              nlist.Add(new NewMove(i, Util.Square(bm)));
+            nmlists.Add(nlist);
           }
-          movedbai.Add(movedbj);
+          movedbai.Add(nmlists);
           i++;
         }
       }
@@ -162,13 +162,13 @@ namespace Prirotia.Chess.Pieces
       // square.
       for (var i = 0; i < 64; i++)
       {
-        foreach (var ctx in movedbai[i])
-          foreach (var ctx_ in ctx)
-            movedbca[ctx_.To] = movedbca[ctx_.To] | Util.Square(i);
+        foreach (var attacks in movedbai[i])
+          foreach (var attack in attacks)
+            movedbca[attack.To] = movedbca[attack.To] | Util.Square(i);
 
-        foreach (var ctx in black_movedbai[i])
-          foreach (var ctx_ in ctx)
-            black_movedbca[ctx_.To] = black_movedbca[ctx_.To] | Util.Square(i);
+        foreach (var attacks in black_movedbai[i])
+          foreach (var attack in attacks)
+            black_movedbca[attack.To] = black_movedbca[attack.To] | Util.Square(i);
       }
     }
     //--------------------------------------------------------------------------------
