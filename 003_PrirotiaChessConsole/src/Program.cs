@@ -603,12 +603,12 @@ namespace Prirotia.ChessConsole
             }
             if (output)
             {
-                // With a very fast run, ElapsedMilliseconds can be 0, making fl_ms zero and the Hz
-                // figure infinite.
-                float fl_ms = (float)((float)os.ElapsedMilliseconds / 1000);
-                float flhz = (float)((float)sum / fl_ms);
-                float Secc = (float)os.ElapsedMilliseconds / 1000 / sum;
-                Console.WriteLine("Count: {0}   Elapsed: {1}  ({2} Hz / {3} s)", sum.ToString("N0", new System.Globalization.CultureInfo("en-US")), fl_ms.ToString("0.####"), flhz.ToString("0.##"), Secc.ToString("0.#########"));
+                // With a very fast run, ElapsedMilliseconds can be 0, making elapsedSeconds zero and
+                // the Hz figure infinite.
+                float elapsedSeconds = (float)((float)os.ElapsedMilliseconds / 1000);
+                float nodesPerSecond = (float)((float)sum / elapsedSeconds);
+                float secondsPerNode = (float)os.ElapsedMilliseconds / 1000 / sum;
+                Console.WriteLine("Count: {0}   Elapsed: {1}  ({2} Hz / {3} s)", sum.ToString("N0", new System.Globalization.CultureInfo("en-US")), elapsedSeconds.ToString("0.####"), nodesPerSecond.ToString("0.##"), secondsPerNode.ToString("0.#########"));
             }
             return sum;
         }
@@ -621,9 +621,9 @@ namespace Prirotia.ChessConsole
         /// </summary>
         private static void StartTest(int max)
         {
-            int num = perftPosition.Count;
+            int positionCount = perftPosition.Count;
             List<string> problemPositions = new List<string>();
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < positionCount; i++)
             {
                 string ps = perftPosition[i];
                 Console.WriteLine("Test #{0} : {1}", i, ps);
@@ -826,10 +826,10 @@ namespace Prirotia.ChessConsole
             Console.WriteLine("  Stalemate {0} ({1})", stalemate.ToString("N0", new System.Globalization.CultureInfo("en-US")), (((float)((float)stalemate / (float)numGames) * 1)).ToString("0.######"));
 
 
-            float fl_ms = (float)((float)os.ElapsedMilliseconds / 1000);
-            float flhz = (float)((float)numGames / fl_ms);
-            float Secc = (float)os.ElapsedMilliseconds / 1000 / (float)numGames;
-            Console.WriteLine("Count: {0}   Elapsed: {1}  ({2} Hz / {3} s)", numGames.ToString("N0", new System.Globalization.CultureInfo("en-US")), fl_ms.ToString("0.####"), flhz.ToString("0.##"), Secc.ToString("0.#########"));
+            float elapsedSeconds = (float)((float)os.ElapsedMilliseconds / 1000);
+            float gamesPerSecond = (float)((float)numGames / elapsedSeconds);
+            float secondsPerGame = (float)os.ElapsedMilliseconds / 1000 / (float)numGames;
+            Console.WriteLine("Count: {0}   Elapsed: {1}  ({2} Hz / {3} s)", numGames.ToString("N0", new System.Globalization.CultureInfo("en-US")), elapsedSeconds.ToString("0.####"), gamesPerSecond.ToString("0.##"), secondsPerGame.ToString("0.#########"));
 
 
         }
@@ -848,14 +848,14 @@ namespace Prirotia.ChessConsole
             string cl = fen.Trim();
             string[] p = cl.Split(' ');
 
-            List<string> r = new List<string>();
+            List<string> fenFields = new List<string>();
             List<NewMove> m = new List<NewMove>();
-            if (p.Length > 0) r.Add(p[0]);
-            if (p.Length > 1) r.Add(p[1]);
-            if (p.Length > 2) r.Add(p[2]);
-            if (p.Length > 3) r.Add(p[3]);
-            if (p.Length > 4) r.Add(p[4]);
-            if (p.Length > 5) r.Add(p[5]);
+            if (p.Length > 0) fenFields.Add(p[0]);
+            if (p.Length > 1) fenFields.Add(p[1]);
+            if (p.Length > 2) fenFields.Add(p[2]);
+            if (p.Length > 3) fenFields.Add(p[3]);
+            if (p.Length > 4) fenFields.Add(p[4]);
+            if (p.Length > 5) fenFields.Add(p[5]);
             if (p.Length > 6)
             {
                 for (int i = 7; i < p.Length; i++)
@@ -890,9 +890,9 @@ namespace Prirotia.ChessConsole
             }
 
             // Only the six FEN fields go to BoardFromFen; the moves are applied afterwards.
-            string ok = String.Join(" ", r);
+            string fenText = String.Join(" ", fenFields);
 
-            Util.BoardFromFen(game.GameBoard, ok);
+            Util.BoardFromFen(game.GameBoard, fenText);
             game.StartGame();
 
             foreach (NewMove nm in m)
@@ -947,13 +947,13 @@ namespace Prirotia.ChessConsole
                 TimeSpan ts = Evaluation.moveTimer.Elapsed;
                 // The elapsed time is reported in centiseconds. For example, 1 min 12 s reports
                 // 7200.
-                int fl_t_ms = (int)(ts.TotalMilliseconds / 10);
-                long fl_nnodes = Evaluation.nnode;
-                int fl_depth = Evaluation.CurrentSearchDepth;
-                UInt32 ec = Evaluation.MoveToReturn;
+                int elapsedCentiseconds = (int)(ts.TotalMilliseconds / 10);
+                long nodes = Evaluation.nnode;
+                int depth = Evaluation.CurrentSearchDepth;
+                UInt32 currentBest = Evaluation.MoveToReturn;
                 // The current best move is shown as from and to squares.
-                string str99 = Util.Square(ec & 0x3f).ToString() + Util.Square((ec >> 6) & 0x3f).ToString();
-                Console.WriteLine("stat01: {0} {1} {2} {3} {4} {5}", fl_t_ms, fl_nnodes, fl_depth, 0, 0, str99);
+                string bestMoveText = Util.Square(currentBest & 0x3f).ToString() + Util.Square((currentBest >> 6) & 0x3f).ToString();
+                Console.WriteLine("stat01: {0} {1} {2} {3} {4} {5}", elapsedCentiseconds, nodes, depth, 0, 0, bestMoveText);
                 return;
             }
             if (str == "xboard")
@@ -1024,134 +1024,134 @@ namespace Prirotia.ChessConsole
             // sent for "protover 2" exactly, and the value is "0" or "1" for check options.
             if (str.Length > 8 && str.Substring(0, 6) == "option")
             {
-                string ops2 = str.Substring(7);
-                string[] ops = ops2.Split(new char[] { '=' });
+                string optionText = str.Substring(7);
+                string[] nameAndValue = optionText.Split(new char[] { '=' });
 
-                if (ops[0] == "Use Prirotia Opening Book")
+                if (nameAndValue[0] == "Use Prirotia Opening Book")
                 {
-                    if (ops[1] == "0")
+                    if (nameAndValue[1] == "0")
                     {
                         Console.WriteLine("Prirotia opening book disabled (xboard)");
                         OpeningBookEnabled = false;
                         return;
                     }
-                    else if (ops[1] == "1")
+                    else if (nameAndValue[1] == "1")
                     {
                         Console.WriteLine("Prirotia opening book enabled (xboard)");
                         OpeningBookEnabled = true;
                         return;
                     }
                 }
-                else if (ops[0] == "Use Gaviota EGTB")
+                else if (nameAndValue[0] == "Use Gaviota EGTB")
                 {
-                    if (ops[1] == "0")
+                    if (nameAndValue[1] == "0")
                     {
                         Console.WriteLine("Gaviota EGTB disabled (xboard)");
                         EGTBEnabled = false;
                         return;
                     }
-                    else if (ops[1] == "1")
+                    else if (nameAndValue[1] == "1")
                     {
                         Console.WriteLine("Gaviota EGTB enabled (xboard)");
                         EGTBEnabled = true;
                         return;
                     }
                 }
-                else if (ops[0] == "Ponder")
+                else if (nameAndValue[0] == "Ponder")
                 {
-                    if (ops[1] == "0")
+                    if (nameAndValue[1] == "0")
                     {
                         Console.WriteLine("Pondering disabled (xboard)");
                         PonderingEnabled = false;
                         return;
                     }
-                    else if (ops[1] == "1")
+                    else if (nameAndValue[1] == "1")
                     {
                         Console.WriteLine("Pondering enabled (xboard)");
                         PonderingEnabled = true;
                         return;
                     }
                 }
-                else if (ops[0] == "Null Move")
+                else if (nameAndValue[0] == "Null Move")
                 {
-                    if (ops[1] == "0")
+                    if (nameAndValue[1] == "0")
                     {
                         Console.WriteLine("Null Move disabled (xboard)");
                         Evaluation.NullMoveEnabled = false;
                         return;
                     }
-                    else if (ops[1] == "1")
+                    else if (nameAndValue[1] == "1")
                     {
                         Console.WriteLine("Null Move enabled (xboard)");
                         Evaluation.NullMoveEnabled = true;
                         return;
                     }
                 }
-                else if (ops[0] == "HashOn")
+                else if (nameAndValue[0] == "HashOn")
                 {
-                    if (ops[1] == "0")
+                    if (nameAndValue[1] == "0")
                     {
                         Console.WriteLine("Hash disabled (xboard)");
                         Evaluation.HashEnabled = false;
                         return;
                     }
-                    else if (ops[1] == "1")
+                    else if (nameAndValue[1] == "1")
                     {
                         Console.WriteLine("Hash enabled (xboard)");
                         Evaluation.HashEnabled = true;
                         return;
                     }
                 }
-                else if (ops[0] == "QSearch")
+                else if (nameAndValue[0] == "QSearch")
                 {
-                    if (ops[1] == "0")
+                    if (nameAndValue[1] == "0")
                     {
                         Console.WriteLine("QSearch disabled (xboard)");
                         Evaluation.QSearchEnabled = false;
                         return;
                     }
-                    else if (ops[1] == "1")
+                    else if (nameAndValue[1] == "1")
                     {
                         Console.WriteLine("QSearch enabled (xboard)");
                         Evaluation.QSearchEnabled = true;
                         return;
                     }
                 }
-                else if (ops[0] == "Cache Size (mb)")
+                else if (nameAndValue[0] == "Cache Size (mb)")
                 {
-                    Console.WriteLine("Cache set to {0}mb (xboard)", ops[1]);
+                    Console.WriteLine("Cache set to {0}mb (xboard)", nameAndValue[1]);
                     // Convert.ToInt32 throws on a value that is not a number.
-                    Cache.SetCacheMegs(Convert.ToInt32(ops[1]));
+                    Cache.SetCacheMegs(Convert.ToInt32(nameAndValue[1]));
                     return;
                 }
 
             }
             else if (str.Length > 10 && str.Substring(0, 9) == "setoption")
             {
-                string ops = str.Substring(10);
-                string[] ops2 = ops.Split(' ');
+                string optionText = str.Substring(10);
+                string[] tokens = optionText.Split(' ');
                 string name = "";
                 int valueat = 0;
                 // The loop starts at 1 to skip the word "name". If "value" never appears, valueat
                 // stays 0 and the value is built from every token.
-                for (int i = 1; i < ops2.Length; i++)
+                for (int i = 1; i < tokens.Length; i++)
                 {
-                    string str81 = ops2[i];
-                    if (str81 == "value")
+                    string token = tokens[i];
+                    if (token == "value")
                     {
                         valueat = i + 1;
                         break;
                     }
                     else
                     {
-                        name += str81 + " ";
+                        name += token + " ";
                     }
                 }
                 name = name.Trim();
                 string value = "";
-                for (int i = valueat; i < ops2.Length; i++)
+                for (int i = valueat; i < tokens.Length; i++)
                 {
-                    string strg32 = ops2[i];
+                    string strg32 = tokens[i];
                     value += strg32;
                 }
                 value = value.Trim();
@@ -1291,15 +1291,15 @@ namespace Prirotia.ChessConsole
 
                 Evaluation.MaxSearchDepth = 999;
 
-                int secondsPerMoves = Convert.ToInt32(ps[1]);
+                int movesPerControl = Convert.ToInt32(ps[1]);
 
-                Evaluation.MovesPerControlWhite = secondsPerMoves;
-                Evaluation.MovesPerControlBlack = secondsPerMoves;
+                Evaluation.MovesPerControlWhite = movesPerControl;
+                Evaluation.MovesPerControlBlack = movesPerControl;
                 string secs = ps[2];
                 // TimeSpan.Parse reads "00:5" as 0 hours and 5 minutes, so "level 40 5 0" gives
                 // 300 s, stored as 300000 ms; "5:30" becomes "00:5:30", which is 330000 ms.
-                TimeSpan seconds = TimeSpan.Parse("00:" + secs);
-                Evaluation.SecondsInControl = (int)seconds.TotalSeconds * 1000;
+                TimeSpan controlTime = TimeSpan.Parse("00:" + secs);
+                Evaluation.SecondsInControl = (int)controlTime.TotalSeconds * 1000;
                 Evaluation.SecondsRemainingInControl = Evaluation.SecondsInControl;
 
                 Evaluation.MovesRemainingPerControlWhite = Evaluation.MovesPerControlWhite;
@@ -1496,12 +1496,12 @@ namespace Prirotia.ChessConsole
             {
                 if (str.Length > 11)
                 {
-                    string to = str.Substring(10);
-                    string[] ml2 = to.Split(' ');
+                    string movesText = str.Substring(10);
+                    string[] moveTokens = movesText.Split(' ');
 
-                    foreach (string pp in ml2)
+                    foreach (string moveText in moveTokens)
                     {
-                        MakeMoveByString(pp);
+                        MakeMoveByString(moveText);
                     }
                 }
 
@@ -1527,13 +1527,13 @@ namespace Prirotia.ChessConsole
                 Console.WriteLine("total moves: {0}", moveCount);
                 if (str.Length > 11)
                 {
-                    string to = str.Substring(10);
-                    string[] ml2 = to.Split(' ');
+                    string movesText = str.Substring(10);
+                    string[] moveTokens = movesText.Split(' ');
                     // The moves are unmade in reverse order because each unmake relies on the
                     // board state just after that move.
-                    foreach (string pp in ml2.Reverse())
+                    foreach (string moveText in moveTokens.Reverse())
                     {
-                        UnMakeMoveByString(pp);
+                        UnMakeMoveByString(moveText);
                     }
                 }
             }
@@ -1541,12 +1541,12 @@ namespace Prirotia.ChessConsole
             {
                 if (str.Length > 12)
                 {
-                    string to = str.Substring(11);
-                    string[] ml2 = to.Split(' ');
+                    string movesText = str.Substring(11);
+                    string[] moveTokens = movesText.Split(' ');
 
-                    foreach (string pp in ml2)
+                    foreach (string moveText in moveTokens)
                     {
-                        MakeMoveByString(pp);
+                        MakeMoveByString(moveText);
                     }
                 }
 
@@ -1581,11 +1581,11 @@ namespace Prirotia.ChessConsole
                 Console.WriteLine("total moves: {0}", moveCount);
                 if (str.Length > 12)
                 {
-                    string to = str.Substring(11);
-                    string[] ml2 = to.Split(' ');
-                    foreach (string pp in ml2.Reverse())
+                    string movesText = str.Substring(11);
+                    string[] moveTokens = movesText.Split(' ');
+                    foreach (string moveText in moveTokens.Reverse())
                     {
-                        UnMakeMoveByString(pp);
+                        UnMakeMoveByString(moveText);
                     }
                 }
 
@@ -1595,12 +1595,12 @@ namespace Prirotia.ChessConsole
                 Common.PlayerColor wht = game.GameBoard.WhosTurn;
                 if (str.Length > 10)
                 {
-                    string to = str.Substring(9);
-                    string[] ml2 = to.Split(' ');
+                    string movesText = str.Substring(9);
+                    string[] moveTokens = movesText.Split(' ');
 
-                    foreach (string pp in ml2)
+                    foreach (string moveText in moveTokens)
                     {
-                        MakeMoveByString(pp);
+                        MakeMoveByString(moveText);
                     }
                 }
 
@@ -1609,11 +1609,11 @@ namespace Prirotia.ChessConsole
                 Console.WriteLine("Score balanced for current turn {0} : {1}", wht.ToString(), game.GameBoard.Score);
                 if (str.Length > 10)
                 {
-                    string to = str.Substring(9);
-                    string[] ml2 = to.Split(' ');
-                    foreach (string pp in ml2.Reverse())
+                    string movesText = str.Substring(9);
+                    string[] moveTokens = movesText.Split(' ');
+                    foreach (string moveText in moveTokens.Reverse())
                     {
-                        UnMakeMoveByString(pp);
+                        UnMakeMoveByString(moveText);
                     }
                 }
             }
@@ -1638,18 +1638,18 @@ namespace Prirotia.ChessConsole
             }
             else if (str.Length > 16 && str.Substring(0, 17) == "position startpos")
             {
-                string st = "rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1";
-                ParseFen(st);
+                string startFen = "rnbqkbnr/pppppppp/8/8/8/8/PPPPPPPP/RNBQKBNR w KQkq - 0 1";
+                ParseFen(startFen);
 
                 if (str.Length > 24 && str.Substring(18, 5) == "moves")
                 {
-                    string ms = str.Substring(24);
-                    string[] mv = ms.Split(' ');
-                    foreach (string st2 in mv)
+                    string movesText = str.Substring(24);
+                    string[] moveTokens = movesText.Split(' ');
+                    foreach (string moveText in moveTokens)
                     {
-                        if (st2 != "")
+                        if (moveText != "")
                         {
-                            PlayMoveByString(st2);
+                            PlayMoveByString(moveText);
                         }
                     }
                 }
@@ -1662,28 +1662,28 @@ namespace Prirotia.ChessConsole
             }
             else if (str.Length > 14 && str.Substring(0, 12) == "position fen")
             {
-                string st = str.Substring(13);
-                int mv = st.IndexOf("moves");
-                string ms = "";
-                if (mv > -1)
+                string fenAndMoves = str.Substring(13);
+                int movesIndex = fenAndMoves.IndexOf("moves");
+                string movesText = "";
+                if (movesIndex > -1)
                 {
-                    if (st.Length > mv + 6)
+                    if (fenAndMoves.Length > movesIndex + 6)
                     {
-                        ms = st.Substring(mv + 6);
+                        movesText = fenAndMoves.Substring(movesIndex + 6);
                     }
-                    // mv - 1 drops the space before "moves", so the FEN passed to ParseFen has no
-                    // trailing token.
-                    st = st.Substring(0, mv - 1);
+                    // movesIndex - 1 drops the space before "moves", so the FEN passed to ParseFen
+                    // has no trailing token.
+                    fenAndMoves = fenAndMoves.Substring(0, movesIndex - 1);
                 }
 
-                ParseFen(st);
+                ParseFen(fenAndMoves);
 
-                if (ms != "")
+                if (movesText != "")
                 {
-                    string[] mv2 = ms.Split(' ');
-                    foreach (string st2 in mv2)
+                    string[] moveTokens = movesText.Split(' ');
+                    foreach (string moveText in moveTokens)
                     {
-                        PlayMoveByString(st2);
+                        PlayMoveByString(moveText);
                     }
                 }
                 return;
@@ -1774,13 +1774,13 @@ namespace Prirotia.ChessConsole
             }
             else if (str.Length > 5 && str.Substring(0, 4) == "swap")
             {
-                string str88 = str.Substring(5).Trim();
-                Square str2 = Util.Square(str88.Substring(0, 2));
-                Square str3 = Util.Square(str88.Substring(2, 2));
+                string squaresText = str.Substring(5).Trim();
+                Square from = Util.Square(squaresText.Substring(0, 2));
+                Square to = Util.Square(squaresText.Substring(2, 2));
 
                 // The capture is built from squares alone, with promotion bits set to 1 as Swap
                 // expects, and it is scored for the side to move.
-                uint m = (uint)((int)Util.Square((int)str2) | (int)Util.Square((int)str3) << 6 | 1 << 18);
+                uint m = (uint)((int)Util.Square((int)from) | (int)Util.Square((int)to) << 6 | 1 << 18);
                 int swp = game.GameBoard.Swap(m, game.GameBoard.WhosTurn, true);
                 Console.WriteLine("Swap Value: {0}", swp, m);
 
@@ -1811,7 +1811,7 @@ namespace Prirotia.ChessConsole
                 // This is the xboard move for the opponent. The opponent's count of moves left in
                 // the control is stepped down before the move is played, because WhosTurn still
                 // refers to the mover at that point.
-                string str70 = str.Substring(9).Trim();
+                string moveText = str.Substring(9).Trim();
                 if (game.GameBoard.WhosTurn == Common.PlayerColor.White)
                 {
                     Evaluation.MovesRemainingPerControlWhite--;
@@ -1836,7 +1836,7 @@ namespace Prirotia.ChessConsole
                     StopThinking();
                     thinkingThread.Join();
                 }
-                PlayMoveByString(str70);
+                PlayMoveByString(moveText);
 
                 // In force mode moves are only recorded; "go" clears force mode and starts a
                 // search.
@@ -2058,40 +2058,40 @@ namespace Prirotia.ChessConsole
             string ffile = "abcdefgh";
             string frank = "12345678";
 
-            // Only R, N and B are looked for, so dFrom stays Queen for a "=Q" promotion and for
-            // any text without those letters.
-            string fpawn = "RNB";
+            // Only R, N and B are looked for, so promotionType stays Queen for a "=Q" promotion
+            // and for any text without those letters.
+            string promotionLetters = "RNB";
 
 
-            Common.PieceType dFrom = Common.PieceType.Queen;
-            int dummyPosition = -1;
-            int dummyPosition2 = -1;
-            int dummyInitFile = -1;
-            int dummyInitRank = -1;
+            Common.PieceType promotionType = Common.PieceType.Queen;
+            int targetFile = -1;
+            int targetRank = -1;
+            int originFile = -1;
+            int originRank = -1;
             if (val == "O-O")
             {
                 if (b.WhosTurn == Common.PlayerColor.Black)
                 {
-                    dummyPosition2 = 8;
-                    dummyPosition = 7;
+                    targetRank = 8;
+                    targetFile = 7;
                 }
                 else
                 {
-                    dummyPosition2 = 1;
-                    dummyPosition = 7;
+                    targetRank = 1;
+                    targetFile = 7;
                 }
             }
             else if (val == "O-O-O")
             {
                 if (b.WhosTurn == Common.PlayerColor.Black)
                 {
-                    dummyPosition2 = 8;
-                    dummyPosition = 3;
+                    targetRank = 8;
+                    targetFile = 3;
                 }
                 else
                 {
-                    dummyPosition2 = 1;
-                    dummyPosition = 3;
+                    targetRank = 1;
+                    targetFile = 3;
                 }
             }
             else
@@ -2130,19 +2130,19 @@ namespace Prirotia.ChessConsole
 
                     }
 
-                    if (fpawn.Contains(proc))
+                    if (promotionLetters.Contains(proc))
                     {
                         if (proc == "N")
                         {
-                            dFrom = Common.PieceType.Knight;
+                            promotionType = Common.PieceType.Knight;
                         }
                         else if (proc == "B")
                         {
-                            dFrom = Common.PieceType.Bishop;
+                            promotionType = Common.PieceType.Bishop;
                         }
                         else if (proc == "R")
                         {
-                            dFrom = Common.PieceType.Rook;
+                            promotionType = Common.PieceType.Rook;
                         }
 
 
@@ -2150,25 +2150,25 @@ namespace Prirotia.ChessConsole
                 }
                 if (final_file == "")
                 {
-                    dummyPosition = fileToInt[init_file];
+                    targetFile = fileToInt[init_file];
                 }
                 else
                 {
-                    dummyInitFile = fileToInt[init_file];
-                    dummyPosition = fileToInt[final_file];
+                    originFile = fileToInt[init_file];
+                    targetFile = fileToInt[final_file];
                 }
                 if (final_rank == "")
                 {
-                    dummyPosition2 = Convert.ToInt16(init_rank);
+                    targetRank = Convert.ToInt16(init_rank);
                 }
                 else
                 {
-                    dummyInitRank = Convert.ToInt16(init_rank);
-                    dummyPosition2 = Convert.ToInt16(final_rank);
+                    originRank = Convert.ToInt16(init_rank);
+                    targetRank = Convert.ToInt16(final_rank);
                 }
             }
             //we need to find an originating square, we assume the move coming in is legal and do not check it.
-            if (dummyPosition2 == -1 && dummyPosition == -1)
+            if (targetRank == -1 && targetFile == -1)
             {
                 throw new Exception("destination square is ambiguous");
             }
@@ -2205,14 +2205,14 @@ namespace Prirotia.ChessConsole
                 int fto = (st % 8) + 1;
 
 
-                if (which == b.GetPieceType(sf) && fto == dummyPosition && rto == dummyPosition2)
+                if (which == b.GetPieceType(sf) && fto == targetFile && rto == targetRank)
                 {
                     int rto2 = 8 - (sf / 8);
                     int fto2 = (sf % 8) + 1;
 
-                    if (dummyInitRank <= -1 || dummyInitRank == rto2)
+                    if (originRank <= -1 || originRank == rto2)
                     {
-                        if (dummyInitFile <= -1 || dummyInitFile == fto2)
+                        if (originFile <= -1 || originFile == fto2)
                         {
                             // The promotion piece is taken from the SAN letter found, not from the
                             // generated move; the generator may list one promotion per piece type.
@@ -2220,19 +2220,19 @@ namespace Prirotia.ChessConsole
                             {
 
                                 //promotion happens:
-                                if (Common.PieceType.Queen == dFrom)
+                                if (Common.PieceType.Queen == promotionType)
                                 {
                                     pr = (int)Common.PieceType.Queen;
                                 }
-                                else if (Common.PieceType.Rook == dFrom)
+                                else if (Common.PieceType.Rook == promotionType)
                                 {
                                     pr = (int)Common.PieceType.Rook;
                                 }
-                                else if (Common.PieceType.Knight == dFrom)
+                                else if (Common.PieceType.Knight == promotionType)
                                 {
                                     pr = (int)Common.PieceType.Knight;
                                 }
-                                else if (Common.PieceType.Bishop == dFrom)
+                                else if (Common.PieceType.Bishop == promotionType)
                                 {
                                     pr = (int)Common.PieceType.Bishop;
                                 }
@@ -2393,7 +2393,7 @@ namespace Prirotia.ChessConsole
                             mve = ConvertSANtoCoordinates(gm.GameBoard, p, val);
                         }
 
-                        MoveResult worked = MoveResult.Normal;
+                        MoveResult result = MoveResult.Normal;
 
                         if (mve != null)
                         {
@@ -2403,26 +2403,26 @@ namespace Prirotia.ChessConsole
                             uint m = (uint)((int)Util.Square((int)mve.From) & 0x3f | ((int)Util.Square((int)mve.To) & 0x3f) << 6 | (mve.PromoteType & 0x7) << 18);
                             gm.GameBoard.MakeMoveAI((byte)(m & 0x3f), (byte)((m >> 6) & 0x3f), (byte)((m >> 18) & 0x7));
                             // Mate and stalemate are found by checking for no legal reply after
-                            // each move. worked only holds draw flags that are set in this block.
+                            // each move. result only holds draw flags that are set in this block.
                             if (!gm.GameBoard.HasAMove())
                             {
                                 if (gm.GameBoard.MyKingIsInCheck())
                                 {
-                                    worked = MoveResult.GameOverCheckmate;
+                                    result = MoveResult.GameOverCheckmate;
                                     gm.GameBoard.GameState = GameStatus.Checkmate;
                                 }
                                 else
                                 {
-                                    worked = MoveResult.GameOverStalemate;
+                                    result = MoveResult.GameOverStalemate;
                                     gm.GameBoard.GameState = GameStatus.Stalemate;
                                 }
                             }
 
-                            if (worked != MoveResult.GameOverStalemate)
+                            if (result != MoveResult.GameOverStalemate)
                             {
-                                if ((worked & MoveResult.DrawFiftyMoveRule) == MoveResult.DrawFiftyMoveRule)
+                                if ((result & MoveResult.DrawFiftyMoveRule) == MoveResult.DrawFiftyMoveRule)
                                     gm.GameBoard.GameState = GameStatus.Draw;
-                                if ((worked & MoveResult.GameOverRepetition) == MoveResult.GameOverRepetition)
+                                if ((result & MoveResult.GameOverRepetition) == MoveResult.GameOverRepetition)
                                     gm.GameBoard.GameState = GameStatus.Draw;
                             }
                         }
@@ -2436,9 +2436,9 @@ namespace Prirotia.ChessConsole
                             {
                                 stalemate++;
                             }
-                            else if ((worked & MoveResult.DrawFiftyMoveRule) == MoveResult.DrawFiftyMoveRule)
+                            else if ((result & MoveResult.DrawFiftyMoveRule) == MoveResult.DrawFiftyMoveRule)
                                 fiftymove++;
-                            else if ((worked & MoveResult.GameOverRepetition) == MoveResult.GameOverRepetition)
+                            else if ((result & MoveResult.GameOverRepetition) == MoveResult.GameOverRepetition)
                                 repetition++;
                             else if (showEndGame)
                             {
@@ -2479,11 +2479,11 @@ namespace Prirotia.ChessConsole
             Console.WriteLine("  Stalemate {0} ({1})", stalemate.ToString("N0", new System.Globalization.CultureInfo("en-US")),
                 (((float)((float)stalemate / (float)gamenum) * 1)).ToString("0.######"));
 
-            float fl_ms = (float)((float)os.ElapsedMilliseconds / 1000);
-            float flhz = (float)((float)gamenum / fl_ms);
-            float Secc = (float)os.ElapsedMilliseconds / 1000 / (float)gamenum;
+            float elapsedSeconds = (float)((float)os.ElapsedMilliseconds / 1000);
+            float gamesPerSecond = (float)((float)gamenum / elapsedSeconds);
+            float secondsPerGame = (float)os.ElapsedMilliseconds / 1000 / (float)gamenum;
             Console.WriteLine("Count: {0}   Elapsed: {1}  ({2} Hz / {3} s)", gamenum.ToString("N0", new System.Globalization.CultureInfo("en-US")), 
-                fl_ms.ToString("0.####"), flhz.ToString("0.##"), Secc.ToString("0.#########"));
+                elapsedSeconds.ToString("0.####"), gamesPerSecond.ToString("0.##"), secondsPerGame.ToString("0.#########"));
         }
         #endregion
 
