@@ -345,14 +345,7 @@ namespace Prirotia.ChessConsole
             Board b = game.GameBoard;
             // in_check[ply] is the root's flag; each root move sets in_check[ply - 1] for the
             // position after it, which GetPerft reads.
-            if (b.MyKingIsInCheck())
-            {
-                in_check[ply] = true;
-            }
-            else
-            {
-                in_check[ply] = false;
-            }
+            in_check[ply] = b.MyKingIsInCheck();
 
             b.InitMoves();
 
@@ -398,8 +391,7 @@ namespace Prirotia.ChessConsole
                     {
                         in_check[ply - 1] = b.MyKingIsInCheck();
                         GetPerft(b, ply - 1);
-                        PerftRecord rec = perftArray[0];
-                        pn = rec.nodes;
+                        pn = perftArray[0].nodes;
                     }
 
                     // Only the from and to squares are printed, so several promotion moves show up
@@ -469,14 +461,7 @@ namespace Prirotia.ChessConsole
                     // recursing, because the child picks its generator from in_check.
                     if (ply > 0)
                     {
-                        if (b.MyKingIsInCheck())
-                        {
-                            in_check[ply - 1] = true;
-                        }
-                        else
-                        {
-                            in_check[ply - 1] = false;
-                        }
+                        in_check[ply - 1] = b.MyKingIsInCheck();
                     }
                     nodes++;
                     if (b.LastMoveType == MoveTypeAI.Castle)
@@ -576,14 +561,7 @@ namespace Prirotia.ChessConsole
 
             // The check state of the starting position has to be known before the first GetPerft
             // call chooses its generator.
-            if (b.MyKingIsInCheck())
-            {
-                in_check[depth] = true;
-            }
-            else
-            {
-                in_check[depth] = false;
-            }
+            in_check[depth] = b.MyKingIsInCheck();
 
             GetPerft(b, depth);
 
@@ -605,8 +583,8 @@ namespace Prirotia.ChessConsole
             {
                 // With a very fast run, ElapsedMilliseconds can be 0, making elapsedSeconds zero and
                 // the Hz figure infinite.
-                float elapsedSeconds = (float)((float)os.ElapsedMilliseconds / 1000);
-                float nodesPerSecond = (float)((float)sum / elapsedSeconds);
+                float elapsedSeconds = (float)os.ElapsedMilliseconds / 1000;
+                float nodesPerSecond = (float)sum / elapsedSeconds;
                 float secondsPerNode = (float)os.ElapsedMilliseconds / 1000 / sum;
                 Console.WriteLine("Count: {0}   Elapsed: {1}  ({2} Hz / {3} s)", sum.ToString("N0", new System.Globalization.CultureInfo("en-US")), elapsedSeconds.ToString("0.####"), nodesPerSecond.ToString("0.##"), secondsPerNode.ToString("0.#########"));
             }
@@ -819,16 +797,16 @@ namespace Prirotia.ChessConsole
             }
             os.Stop();
             Console.WriteLine("Summary:");
-            Console.WriteLine("  Checkmate {0} ({1})", checkmate.ToString("N0", new System.Globalization.CultureInfo("en-US")), (((float)((float)checkmate / (float)numGames) * 1)).ToString("0.######"));
-            Console.WriteLine("  FiftyMoves {0} ({1})", fiftyMoves.ToString("N0", new System.Globalization.CultureInfo("en-US")), (((float)((float)fiftyMoves / (float)numGames) * 1)).ToString("0.######"));
-            Console.WriteLine("  Insufficient {0} ({1})", insufficient.ToString("N0", new System.Globalization.CultureInfo("en-US")), (((float)((float)insufficient / (float)numGames) * 1)).ToString("0.######"));
-            Console.WriteLine("  Repetition {0} ({1})", repetition.ToString("N0", new System.Globalization.CultureInfo("en-US")), (((float)((float)repetition / (float)numGames) * 1)).ToString("0.######"));
-            Console.WriteLine("  Stalemate {0} ({1})", stalemate.ToString("N0", new System.Globalization.CultureInfo("en-US")), (((float)((float)stalemate / (float)numGames) * 1)).ToString("0.######"));
+            Console.WriteLine("  Checkmate {0} ({1})", checkmate.ToString("N0", new System.Globalization.CultureInfo("en-US")), ((float)checkmate / numGames).ToString("0.######"));
+            Console.WriteLine("  FiftyMoves {0} ({1})", fiftyMoves.ToString("N0", new System.Globalization.CultureInfo("en-US")), ((float)fiftyMoves / numGames).ToString("0.######"));
+            Console.WriteLine("  Insufficient {0} ({1})", insufficient.ToString("N0", new System.Globalization.CultureInfo("en-US")), ((float)insufficient / numGames).ToString("0.######"));
+            Console.WriteLine("  Repetition {0} ({1})", repetition.ToString("N0", new System.Globalization.CultureInfo("en-US")), ((float)repetition / numGames).ToString("0.######"));
+            Console.WriteLine("  Stalemate {0} ({1})", stalemate.ToString("N0", new System.Globalization.CultureInfo("en-US")), ((float)stalemate / numGames).ToString("0.######"));
 
 
-            float elapsedSeconds = (float)((float)os.ElapsedMilliseconds / 1000);
-            float gamesPerSecond = (float)((float)numGames / elapsedSeconds);
-            float secondsPerGame = (float)os.ElapsedMilliseconds / 1000 / (float)numGames;
+            float elapsedSeconds = (float)os.ElapsedMilliseconds / 1000;
+            float gamesPerSecond = (float)numGames / elapsedSeconds;
+            float secondsPerGame = (float)os.ElapsedMilliseconds / 1000 / numGames;
             Console.WriteLine("Count: {0}   Elapsed: {1}  ({2} Hz / {3} s)", numGames.ToString("N0", new System.Globalization.CultureInfo("en-US")), elapsedSeconds.ToString("0.####"), gamesPerSecond.ToString("0.##"), secondsPerGame.ToString("0.#########"));
 
 
@@ -990,12 +968,12 @@ namespace Prirotia.ChessConsole
                 Console.WriteLine("id author Jane Roe & John Doe");
                 Console.WriteLine("option name HashSize type combo default " + Cache.GetCacheMegs() + " var 8 var 16 var 32 var 64 var 128 var 256 var 512 var 1024");
                 Console.WriteLine("option name UCI_AnalyseMode type check default true");
-                Console.WriteLine("option name Null Move type check default " + Evaluation.NullMoveEnabled.ToString().ToLower() + "");
-                Console.WriteLine("option name QSearch type check default " + Evaluation.QSearchEnabled.ToString().ToLower() + "");
-                Console.WriteLine("option name HashOn type check default " + Evaluation.HashEnabled.ToString().ToLower() + "");
-                Console.WriteLine("option name Ponder type check default " + PonderingEnabled.ToString().ToLower() + "");
-                Console.WriteLine("option name OwnBook type check default " + OpeningBookEnabled.ToString().ToLower() + "");
-                Console.WriteLine("option name Use Gaviota EGTB type check default " + EGTBEnabled.ToString().ToLower() + "");
+                Console.WriteLine("option name Null Move type check default " + Evaluation.NullMoveEnabled.ToString().ToLower());
+                Console.WriteLine("option name QSearch type check default " + Evaluation.QSearchEnabled.ToString().ToLower());
+                Console.WriteLine("option name HashOn type check default " + Evaluation.HashEnabled.ToString().ToLower());
+                Console.WriteLine("option name Ponder type check default " + PonderingEnabled.ToString().ToLower());
+                Console.WriteLine("option name OwnBook type check default " + OpeningBookEnabled.ToString().ToLower());
+                Console.WriteLine("option name Use Gaviota EGTB type check default " + EGTBEnabled.ToString().ToLower());
                 Console.WriteLine("uciok");
                 return;
             }
@@ -1151,8 +1129,7 @@ namespace Prirotia.ChessConsole
                 string value = "";
                 for (int i = valueat; i < tokens.Length; i++)
                 {
-                    string strg32 = tokens[i];
-                    value += strg32;
+                    value += tokens[i];
                 }
                 value = value.Trim();
 
@@ -2332,9 +2309,7 @@ namespace Prirotia.ChessConsole
                 }
                 //process all the moves in a game.
 
-                string moves = str2;
-
-                string[] mvs = moves.Split(' ');
+                string[] mvs = str2.Split(' ');
 
                 bool showEndGame = false;
                 foreach (string mv in mvs)
@@ -2397,10 +2372,9 @@ namespace Prirotia.ChessConsole
 
                         if (mve != null)
                         {
-                            // Util.Square is applied to the indices already found by
-                            // ConvertSANtoCoordinates before packing, and the promotion type is
-                            // masked to three bits.
-                            uint m = (uint)((int)Util.Square((int)mve.From) & 0x3f | ((int)Util.Square((int)mve.To) & 0x3f) << 6 | (mve.PromoteType & 0x7) << 18);
+                            // The square indices found by ConvertSANtoCoordinates are packed as
+                            // they are, and the promotion type is masked to three bits.
+                            uint m = (uint)(mve.From & 0x3f | (mve.To & 0x3f) << 6 | (mve.PromoteType & 0x7) << 18);
                             gm.GameBoard.MakeMoveAI((byte)(m & 0x3f), (byte)((m >> 6) & 0x3f), (byte)((m >> 18) & 0x7));
                             // Mate and stalemate are found by checking for no legal reply after
                             // each move. result only holds draw flags that are set in this block.
@@ -2469,19 +2443,19 @@ namespace Prirotia.ChessConsole
             Console.WriteLine("Summary:");
             // gamenum counts games started, so with no games the ratios divide by zero.
             Console.WriteLine("  Checkmate {0} ({1})", checkmate.ToString("N0", new System.Globalization.CultureInfo("en-US")),
-                (((float)((float)checkmate / (float)gamenum) * 1)).ToString("0.######"));
+                ((float)checkmate / gamenum).ToString("0.######"));
             Console.WriteLine("  FiftyMoves {0} ({1})", fiftymove.ToString("N0", new System.Globalization.CultureInfo("en-US")),
-                (((float)((float)fiftymove / (float)gamenum) * 1)).ToString("0.######"));
+                ((float)fiftymove / gamenum).ToString("0.######"));
             Console.WriteLine("  Insufficient {0} ({1})", moveslost.ToString("N0", new System.Globalization.CultureInfo("en-US")),
-            (((float)((float)moveslost / (float)gamenum) * 1)).ToString("0.######"));
+            ((float)moveslost / gamenum).ToString("0.######"));
             Console.WriteLine("  Repetition {0} ({1})", repetition.ToString("N0", new System.Globalization.CultureInfo("en-US")),
-                (((float)((float)repetition / (float)gamenum) * 1)).ToString("0.######"));
+                ((float)repetition / gamenum).ToString("0.######"));
             Console.WriteLine("  Stalemate {0} ({1})", stalemate.ToString("N0", new System.Globalization.CultureInfo("en-US")),
-                (((float)((float)stalemate / (float)gamenum) * 1)).ToString("0.######"));
+                ((float)stalemate / gamenum).ToString("0.######"));
 
-            float elapsedSeconds = (float)((float)os.ElapsedMilliseconds / 1000);
-            float gamesPerSecond = (float)((float)gamenum / elapsedSeconds);
-            float secondsPerGame = (float)os.ElapsedMilliseconds / 1000 / (float)gamenum;
+            float elapsedSeconds = (float)os.ElapsedMilliseconds / 1000;
+            float gamesPerSecond = (float)gamenum / elapsedSeconds;
+            float secondsPerGame = (float)os.ElapsedMilliseconds / 1000 / gamenum;
             Console.WriteLine("Count: {0}   Elapsed: {1}  ({2} Hz / {3} s)", gamenum.ToString("N0", new System.Globalization.CultureInfo("en-US")), 
                 elapsedSeconds.ToString("0.####"), gamesPerSecond.ToString("0.##"), secondsPerGame.ToString("0.#########"));
         }
@@ -2513,7 +2487,7 @@ namespace Prirotia.ChessConsole
             // stop would otherwise end the new search at once, and a "stop" that comes right
             // after must not be undone by the search thread.
             Evaluation.Stop = false;
-            thinkingThread = new Thread(new ThreadStart(Program.ComputeMove));
+            thinkingThread = new Thread(ComputeMove);
             // Background threads: a search or ponder still running does not keep the program
             // from ending on quit.
             thinkingThread.IsBackground = true;
@@ -2576,7 +2550,7 @@ namespace Prirotia.ChessConsole
                         output = output + Util.Square(bestMove & 0x3f).ToString() + Util.Square((bestMove >> 6) & 0x3f).ToString();
                         // Promotion bits 18-20 decide the suffix: xboard gets "=Q" style, and UCI
                         // gets a lower-case letter such as "e7e8q".
-                        Common.PieceType r = (Common.PieceType)(int)((bestMove >> 18) & 7);
+                        Common.PieceType r = (Common.PieceType)((bestMove >> 18) & 7);
                         if (r == Common.PieceType.Queen || r == Common.PieceType.Rook || r == Common.PieceType.Knight || r == Common.PieceType.Bishop)
                         {
                             if (xboard_mode)
@@ -2602,7 +2576,7 @@ namespace Prirotia.ChessConsole
                         // the board while it is copied.
                         if (PonderingEnabled)
                         {
-                            ponderThread = new Thread(new ParameterizedThreadStart(Program.PonderMove));
+                            ponderThread = new Thread(PonderMove);
                             ponderThread.IsBackground = true;
                             Evaluation.Stop = false;
                             ponderThread.Start(new Board(game.GameBoard));
