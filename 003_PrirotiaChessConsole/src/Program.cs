@@ -1755,9 +1755,10 @@ namespace Prirotia.ChessConsole
                 Square from = Util.Square(squaresText.Substring(0, 2));
                 Square to = Util.Square(squaresText.Substring(2, 2));
 
-                // The capture is built from squares alone, with promotion bits set to 1 as Swap
-                // expects, and it is scored for the side to move.
-                uint m = (uint)((int)Util.Square((int)from) | (int)Util.Square((int)to) << 6 | 1 << 18);
+                // The capture is built from squares alone, with Queen in the promotion field, which
+                // Swap ignores since it reads only the from and to squares; it is scored for the
+                // side to move.
+                uint m = (uint)((int)Util.Square((int)from) | (int)Util.Square((int)to) << 6 | (int)Common.PieceType.Queen << 18);
                 int swp = game.GameBoard.Swap(m, game.GameBoard.WhosTurn, true);
                 Console.WriteLine("Swap Value: {0}", swp, m);
 
