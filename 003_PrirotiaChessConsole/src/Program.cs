@@ -1758,7 +1758,7 @@ namespace Prirotia.ChessConsole
                 // The capture is built from squares alone, with Queen in the promotion field, which
                 // Swap ignores since it reads only the from and to squares; it is scored for the
                 // side to move.
-                uint m = (uint)((int)Util.Square((int)from) | (int)Util.Square((int)to) << 6 | (int)Common.PieceType.Queen << 18);
+                uint m = (uint)((int)from | (int)to << 6 | (int)Common.PieceType.Queen << 18);
                 int swp = game.GameBoard.Swap(m, game.GameBoard.WhosTurn, true);
                 Console.WriteLine("Swap Value: {0}", swp, m);
 
