@@ -379,8 +379,8 @@ namespace Prirotia.Chess
                     ms1bTable[i] = 0;
             }
 
-            int[] pushes = new int[] { -9, -7, 7, 9 };
-            int[] pulls = new int[] { -8, -1, 1, 8 };
+            int[] diagonalSteps = new int[] { -9, -7, 7, 9 };
+            int[] straightSteps = new int[] { -8, -1, 1, 8 };
 
             int tsq, psq;
             ulong one = 1;
@@ -390,22 +390,22 @@ namespace Prirotia.Chess
                 {
                     tsq = sq;
                     psq = tsq;
-                    tsq += pushes[i];
+                    tsq += diagonalSteps[i];
                     // This walks a diagonal until a step fails to change both rank and file by 1,
                     // which is where the square would wrap around the board edge.
                     while (Math.Abs(tsq/8-psq/8) == 1 && Math.Abs((tsq&7)-(psq&7)) == 1 && tsq < 64 && tsq > -1)
                     {
-                        if (pushes[i] == 7)
+                        if (diagonalSteps[i] == 7)
                             plus7dir[sq] |= one << tsq;
-                        else if (pushes[i] == 9)
+                        else if (diagonalSteps[i] == 9)
                             plus9dir[sq] |= one << tsq;
-                        else if (pushes[i] == -7)
+                        else if (diagonalSteps[i] == -7)
                             minus7dir[sq] |= one << tsq;
-                        else if (pushes[i] == -9)
+                        else if (diagonalSteps[i] == -9)
                             minus9dir[sq] |= one << tsq;
 
                         psq = tsq;
-                        tsq += pushes[i];
+                        tsq += diagonalSteps[i];
                     }
                 }
             }
@@ -427,23 +427,23 @@ namespace Prirotia.Chess
                 {
                     tsq = sq;
                     psq = tsq;
-                    tsq += pulls[i];
+                    tsq += straightSteps[i];
                     // A straight step must change exactly one of rank or file by 1. A step of 1
                     // from the h-file changes both and stops the walk.
                     while ((Math.Abs(tsq / 8 - psq / 8) == 1 && Math.Abs((tsq & 7) - (psq & 7)) == 0 ||
                         Math.Abs(tsq / 8 - psq / 8) == 0 && Math.Abs((tsq & 7) - (psq & 7)) == 1) && tsq < 64 && tsq > -1)
                     {
-                        if (pulls[i] == 1)
+                        if (straightSteps[i] == 1)
                             plus1dir[sq] |= one << tsq;
-                        else if (pulls[i] == 8)
+                        else if (straightSteps[i] == 8)
                             plus8dir[sq] |= one << tsq;
-                        else if (pulls[i] == -1)
+                        else if (straightSteps[i] == -1)
                             minus1dir[sq] |= one << tsq;
-                        else if (pulls[i] == -8)
+                        else if (straightSteps[i] == -8)
                             minus8dir[sq] |= one << tsq;
 
                         psq = tsq;
-                        tsq += pulls[i];
+                        tsq += straightSteps[i];
                     }
                 }
             }
@@ -584,14 +584,14 @@ namespace Prirotia.Chess
             // 0 the pawn's distance counts one more tempo. For example, a pawn 3 ranks away
             // against a king 5 squares away returns 0, which means the king does not reach the
             // square.
-            int prank = Math.Abs((pawn >> 3) - (queen >> 3));
-            int krank = Math.Abs((king >> 3) - (queen >> 3)) > Math.Abs((king & 7) - (queen & 7)) ? Math.Abs((king >> 3) - (queen >> 3)) : Math.Abs((king & 7) - (queen & 7));
+            int pawnDistance = Math.Abs((pawn >> 3) - (queen >> 3));
+            int kingDistance = Math.Abs((king >> 3) - (queen >> 3)) > Math.Abs((king & 7) - (queen & 7)) ? Math.Abs((king >> 3) - (queen >> 3)) : Math.Abs((king & 7) - (queen & 7));
 
             if (ptm == 0)
             {
-                prank += 1;
+                pawnDistance += 1;
             }
-            if (prank < krank)
+            if (pawnDistance < kingDistance)
             {
                 return 0;
             }
@@ -1903,23 +1903,23 @@ namespace Prirotia.Chess
 
 
             // Phase weights are knight 2, bishop 3, rook 5 and queen 7, so the full starting set
-            // on both sides totals 54. 54*0.5-13=14, and 14/14=1 clamps to rua_free 0, giving pure
-            // middlegame. A total of 40 gives 0.5, an even blend. A total of 26 or less gives pure
-            // endgame.
-            float rua_free = ((TotalWhitePieces + TotalBlackPieces) * 0.5f - 13) / 14f;
-            if (rua_free < 0) rua_free = 0;
-            if (rua_free > 1) rua_free = 1;
-            rua_free = 1 - rua_free;
+            // on both sides totals 54. 54*0.5-13=14, and 14/14=1 (larger totals clamp to 1), which
+            // the 1 - x flip turns into endgameWeight 0, giving pure middlegame. A total of 40
+            // gives 0.5, an even blend. A total of 26 or less gives endgameWeight 1, pure endgame.
+            float endgameWeight = ((TotalWhitePieces + TotalBlackPieces) * 0.5f - 13) / 14f;
+            if (endgameWeight < 0) endgameWeight = 0;
+            if (endgameWeight > 1) endgameWeight = 1;
+            endgameWeight = 1 - endgameWeight;
 
             // Material, piece-square and mobility are each blended linearly between their
             // middlegame and endgame values by the same phase factor.
-            evalSum += (int)((1 - rua_free) * board.material_mg + rua_free * board.material_eg);
-            evalSum += (int)((1 - rua_free) * board.PSQ_mg + rua_free * board.PSQ_eg);
+            evalSum += (int)((1 - endgameWeight) * board.material_mg + endgameWeight * board.material_eg);
+            evalSum += (int)((1 - endgameWeight) * board.PSQ_mg + endgameWeight * board.PSQ_eg);
 
             GatherBoardMetrics(board);
 
             // calculate mobility
-            evalSum += (int)((1 - rua_free) * mob_mg + rua_free * mob_eg);
+            evalSum += (int)((1 - endgameWeight) * mob_mg + endgameWeight * mob_eg);
 
             if (use_ks)
             {
@@ -1931,8 +1931,8 @@ namespace Prirotia.Chess
                 int w_king_atk = ks_table[0][w_king_sq];
                 int b_king_atk = ks_table[1][b_king_sq];
 
-                int w_defenders = 0;
-                int b_defenders = 0;
+                int w_attacker_types = 0;
+                int b_attacker_types = 0;
 
                 // Stage 1 is the row two ranks ahead of the king. Enemy attack flags there only
                 // add to the attacker-type mask, not to the count.
@@ -1942,13 +1942,13 @@ namespace Prirotia.Chess
                 while (w_king_zone_stage_1 > 0)
                 {
                     s = FirstOne(w_king_zone_stage_1);
-                    w_defenders |= BB[s];
+                    w_attacker_types |= BB[s];
                     w_king_zone_stage_1 ^= squareId[s];
                 }
                 while (b_king_zone_stage_1 > 0)
                 {
                     s = FirstOne(b_king_zone_stage_1);
-                    b_defenders |= WB[s];
+                    b_attacker_types |= WB[s];
                     b_king_zone_stage_1 ^= squareId[s];
                 }
 
@@ -1956,86 +1956,86 @@ namespace Prirotia.Chess
                 // attacks adds 1, and another 1 when the defender's byte is exactly 129.
                 ulong w_king_zone_stage_2 = ks_stage_2[0][w_king_sq];
                 ulong b_king_zone_stage_2 = ks_stage_2[1][b_king_sq];
-                int temps;
+                int stage2Square;
                 while (w_king_zone_stage_2 > 0)
                 {
-                    temps = FirstOne(w_king_zone_stage_2);
+                    stage2Square = FirstOne(w_king_zone_stage_2);
 
-                    if (BB[temps] > 0)
+                    if (BB[stage2Square] > 0)
                     {
                         w_king_atk++;
-                        w_defenders |= BB[temps];
-                        if (WB[temps] == 129)
+                        w_attacker_types |= BB[stage2Square];
+                        if (WB[stage2Square] == 129)
                         {
                             w_king_atk++;
                         }
                     }
-                    w_king_zone_stage_2 ^= squareId[temps];
+                    w_king_zone_stage_2 ^= squareId[stage2Square];
                 }
                 while (b_king_zone_stage_2 > 0)
                 {
-                    temps = FirstOne(b_king_zone_stage_2);
+                    stage2Square = FirstOne(b_king_zone_stage_2);
 
-                    if (WB[temps] > 0)
+                    if (WB[stage2Square] > 0)
                     {
                         b_king_atk++;
-                        b_defenders |= WB[temps];
-                        if (BB[temps] == 129)
+                        b_attacker_types |= WB[stage2Square];
+                        if (BB[stage2Square] == 129)
                         {
                             b_king_atk++;
                         }
                     }
-                    b_king_zone_stage_2 ^= squareId[temps];
+                    b_king_zone_stage_2 ^= squareId[stage2Square];
                 }
 
                 // Stage 3 is the row behind the king. A square the enemy attacks adds more when it
                 // holds no piece of the king's colour.
                 ulong w_king_zone_stage_3 = ks_stage_3[0][w_king_sq];
                 ulong b_king_zone_stage_3 = ks_stage_3[1][b_king_sq];
-                int tempsd;
+                int stage3Square;
                 while (w_king_zone_stage_3 > 0)
                 {
-                    tempsd = FirstOne(w_king_zone_stage_3);
+                    stage3Square = FirstOne(w_king_zone_stage_3);
 
-                    if (BB[tempsd] > 0)
+                    if (BB[stage3Square] > 0)
                     {
                         w_king_atk++;
-                        w_defenders |= BB[tempsd];
-                        if (board.GetPieceColor(tempsd) != PlayerColor.White)
+                        w_attacker_types |= BB[stage3Square];
+                        if (board.GetPieceColor(stage3Square) != PlayerColor.White)
                         {
                             w_king_atk++;
                         }
-                        if (WB[tempsd] == 129)
+                        if (WB[stage3Square] == 129)
                         {
                             w_king_atk++;
                         }
                     }
-                    w_king_zone_stage_3 ^= squareId[tempsd];
+                    w_king_zone_stage_3 ^= squareId[stage3Square];
                 }
                 while (b_king_zone_stage_3 > 0)
                 {
-                    tempsd = FirstOne(b_king_zone_stage_3);
+                    stage3Square = FirstOne(b_king_zone_stage_3);
 
-                    if (WB[tempsd] > 0)
+                    if (WB[stage3Square] > 0)
                     {
                         b_king_atk++;
-                        b_defenders |= WB[tempsd];
-                        if (board.GetPieceColor(tempsd) != PlayerColor.Black)
+                        b_attacker_types |= WB[stage3Square];
+                        if (board.GetPieceColor(stage3Square) != PlayerColor.Black)
                         {
                             b_king_atk++;
                         }
-                        if (BB[tempsd] == 129)
+                        if (BB[stage3Square] == 129)
                         {
                             b_king_atk++;
                         }
                     }
-                    b_king_zone_stage_3 ^= squareId[tempsd];
+                    b_king_zone_stage_3 ^= squareId[stage3Square];
                 }
 
                 // The combined attacker-type flags, shifted right by 3, index ks_status_table,
                 // which adds weight for the mix of piece kinds.
-                w_king_atk += ks_status_table[w_defenders >> 3];
-                b_king_atk += ks_status_table[b_defenders >> 3];
+                w_king_atk += ks_status_table[w_attacker_types >> 3];
+                b_king_atk += ks_status_table[b_attacker_types >> 3];
                 // The attack total is clamped to the last entry of ks_eval_table, which has 31
                 // entries.
                 if (w_king_atk > ks_eval_table.Length-1)
