@@ -761,19 +761,19 @@ namespace Prirotia.Chess
             GenerateRootMoves(examineBoard);
 
             // score the root moves first
-            uint _move;
+            uint move;
             // Every root move gets a quiescence score first. This sorts them and finds tablebase
             // results and immediate mates before deepening starts.
             for (int i = 0; i < NumRootMoves; i++)
             {
-                _move = RootMoves[i].move;
-                examineBoard.MakeMoveAI((byte)(_move & 63),
-                    (byte)((_move >> 6) & 63), (byte)((_move >> 18) & 7));
+                move = RootMoves[i].move;
+                examineBoard.MakeMoveAI((byte)(move & 63),
+                    (byte)((move >> 6) & 63), (byte)((move >> 18) & 7));
                 // After MakeMoveAI it is the opponent's turn, so TheirKingIsInCheck asks whether
                 // the mover left its own king in check.
                 if (!examineBoard.TheirKingIsInCheck())
                 {
-                    examineBoard.SetLastMove(_move);
+                    examineBoard.SetLastMove(move);
 
                     if (examineBoard.egtb)
                     {
@@ -786,7 +786,7 @@ namespace Prirotia.Chess
                                 {
                                     if (egtb.stm == MateResult.Draw)
                                     {
-                                        EGTBMoves[NumEGTBMoves].move = _move;
+                                        EGTBMoves[NumEGTBMoves].move = move;
                                         EGTBMoves[NumEGTBMoves].score = 0;
                                         EGTBMoves[NumEGTBMoves].ply = egtb.ply;
                                         EGTBMoves[NumEGTBMoves].mate_color = (int)PlayerColor.None;
@@ -796,7 +796,7 @@ namespace Prirotia.Chess
                                     {
                                         if (egtb.stm == MateResult.WhiteToMate)
                                         {
-                                            EGTBMoves[NumEGTBMoves].move = _move;
+                                            EGTBMoves[NumEGTBMoves].move = move;
                                             // Tablebase results are scored short.MaxValue minus
                                             // the distance in plies, so a shorter win outranks a
                                             // longer one once sorted.
@@ -807,7 +807,7 @@ namespace Prirotia.Chess
                                         }
                                         else
                                         {
-                                            EGTBMoves[NumEGTBMoves].move = _move;
+                                            EGTBMoves[NumEGTBMoves].move = move;
                                             EGTBMoves[NumEGTBMoves].score = -(short.MaxValue - egtb.ply);
                                             EGTBMoves[NumEGTBMoves].ply = egtb.ply;
                                             EGTBMoves[NumEGTBMoves].mate_color = (int)PlayerColor.White;
@@ -818,7 +818,7 @@ namespace Prirotia.Chess
                                     {
                                         if (egtb.stm == MateResult.WhiteToMate)
                                         {
-                                            EGTBMoves[NumEGTBMoves].move = _move;
+                                            EGTBMoves[NumEGTBMoves].move = move;
                                             EGTBMoves[NumEGTBMoves].score = -(short.MaxValue - egtb.ply);
                                             EGTBMoves[NumEGTBMoves].ply = egtb.ply;
                                             EGTBMoves[NumEGTBMoves].mate_color = (int)PlayerColor.Black;
@@ -826,7 +826,7 @@ namespace Prirotia.Chess
                                         }
                                         else
                                         {
-                                            EGTBMoves[NumEGTBMoves].move = _move;
+                                            EGTBMoves[NumEGTBMoves].move = move;
                                             EGTBMoves[NumEGTBMoves].score = (short.MaxValue - egtb.ply);
                                             EGTBMoves[NumEGTBMoves].ply = egtb.ply;
                                             EGTBMoves[NumEGTBMoves].mate_color = (int)PlayerColor.White;
@@ -857,11 +857,11 @@ namespace Prirotia.Chess
                     // captures.
                     if (removeme == 1)
                         RootMoves[i].score += 100;
-                    examineBoard.UnmakeMoveAI((byte)(_move & 63), (byte)((_move >> 6) & 63));
+                    examineBoard.UnmakeMoveAI((byte)(move & 63), (byte)((move >> 6) & 63));
                 }
                 else
                 {
-                    examineBoard.UnmakeMoveAI((byte)(_move & 63), (byte)((_move >> 6) & 63));
+                    examineBoard.UnmakeMoveAI((byte)(move & 63), (byte)((move >> 6) & 63));
                     // An illegal root move is marked with move 0 and a very low score. It sorts
                     // last, and the deepening loop skips it by testing for 0.
                     RootMoves[i].score = -9999999;
@@ -911,22 +911,22 @@ namespace Prirotia.Chess
                 lastLine[0] = RootMoves[0].move;
             }
 
-            int mt = (int)(moveTimer.ElapsedMilliseconds / 10f);
+            int centiseconds = (int)(moveTimer.ElapsedMilliseconds / 10f);
             Move mm = new Move(Util.Square(RootMoves[0].move & 63), Util.Square((RootMoves[0].move >> 6) & 63));
-            string msm = "" + mm.From + mm.To;
-            long dvv = moveTimer.ElapsedMilliseconds;
-            if (dvv < 1)
-                dvv = 1;
-            float suppct = nnode / ((dvv) / 1000.0f);
+            string pvText = "" + mm.From + mm.To;
+            long elapsedMs = moveTimer.ElapsedMilliseconds;
+            if (elapsedMs < 1)
+                elapsedMs = 1;
+            float nps = nnode / ((elapsedMs) / 1000.0f);
             if (ShowThinking)
             {
                 if (!XBoardMode)
                 {
-                    Console.WriteLine("info depth 1 score cp {0} time {1} nodes {2} nps {3} pv {4}", RootMoves[0].score, mt, nnode, ((int)suppct), msm);
+                    Console.WriteLine("info depth 1 score cp {0} time {1} nodes {2} nps {3} pv {4}", RootMoves[0].score, centiseconds, nnode, ((int)nps), pvText);
                 }
                 else
                 {
-                    Console.WriteLine(" {0} {1} {2} {3} {4}", 1, RootMoves[0].score, (int)(moveTimer.ElapsedMilliseconds / 10f), nnode, msm);
+                    Console.WriteLine(" {0} {1} {2} {3} {4}", 1, RootMoves[0].score, (int)(moveTimer.ElapsedMilliseconds / 10f), nnode, pvText);
                 }
             }
             MoveToReturn = RootMoves[0].move;
@@ -946,11 +946,11 @@ namespace Prirotia.Chess
                 {
                     if (Stop)
                         break;
-                    _move = RootMoves[i].move;
-                    if (_move != 0)
+                    move = RootMoves[i].move;
+                    if (move != 0)
                     {
-                        examineBoard.MakeMoveAI((byte)(_move & 63), (byte)((_move >> 6) & 63), (byte)((_move >> 18) & 7));
-                        examineBoard.SetLastMove(_move);
+                        examineBoard.MakeMoveAI((byte)(move & 63), (byte)((move >> 6) & 63), (byte)((move >> 18) & 7));
+                        examineBoard.SetLastMove(move);
                         int extend = 0;
                         if (examineBoard.MyKingIsInCheck())
                         {
@@ -979,18 +979,18 @@ namespace Prirotia.Chess
                         // After the search the root move's score field holds the nodes spent on
                         // its subtree, not its value.
                         RootMoves[i].score = nnode - mNodes;
-                        examineBoard.UnmakeMoveAI((byte)(_move & 63), (byte)((_move >> 6) & 63));
+                        examineBoard.UnmakeMoveAI((byte)(move & 63), (byte)((move >> 6) & 63));
                         if (score > myalpha)
                         {
                             if (score >= mybeta)
                             {
-                                RecordKiller(1, _move, cp, examineBoard.WhosTurn);
+                                RecordKiller(1, move, cp, examineBoard.WhosTurn);
                             }
-                            tempBestMove = _move;
+                            tempBestMove = move;
                             myalpha = score;
                             // The root line is built at triangle row 1 from the child's row 2.
                             // Copying starts at index 2 because slot 1 holds the root move itself.
-                            triangularArray[1][1] = _move;
+                            triangularArray[1][1] = move;
                             for (int tp = 2; tp < triangularLength[2]; tp++)
                             {
                                 triangularArray[1][tp] = triangularArray[2][tp];
@@ -1017,7 +1017,7 @@ namespace Prirotia.Chess
                 {
                     completedIteration = true;
                     MoveToReturn = tempBestMove;
-                    msm = "";
+                    pvText = "";
                     lastLineLength = triangularLength[1];
                     bool didExit = false;
                     List<uint> undoMoves = new List<uint>();
@@ -1025,7 +1025,7 @@ namespace Prirotia.Chess
                     {
                         lastLine[i - 1] = triangularArray[1][i];
                         DMove tmm = Util.IntMoveToDMove(lastLine[i - 1]);
-                        msm += tmm.From.ToString() + tmm.To.ToString() + " ";
+                        pvText += tmm.From.ToString() + tmm.To.ToString() + " ";
                         if (!didExit)
                         {
                             // The line is replayed on the board and each position is stored in the
@@ -1052,22 +1052,22 @@ namespace Prirotia.Chess
                         examineBoard.UnmakeMoveAI((byte)dum.From, (byte)dum.To);
                     }
 
-                    int lengthCP = cp + 1;
-                    mt = (int)(moveTimer.ElapsedMilliseconds / 10f);
-                    dvv = moveTimer.ElapsedMilliseconds;
-                    if (dvv < 1)
-                        dvv = 1;
-                    suppct = nnode / ((dvv) / 1000.0f);
+                    int reportedDepth = cp + 1;
+                    centiseconds = (int)(moveTimer.ElapsedMilliseconds / 10f);
+                    elapsedMs = moveTimer.ElapsedMilliseconds;
+                    if (elapsedMs < 1)
+                        elapsedMs = 1;
+                    nps = nnode / ((elapsedMs) / 1000.0f);
                     if (ShowThinking)
                     {
                         if (!XBoardMode)
                         {
                             Console.WriteLine("info depth {5} score cp {0} time {1} nodes {2} nps {3} pv {4}", myalpha,
-                            mt, nnode, ((int)suppct), msm, lengthCP);
+                            centiseconds, nnode, ((int)nps), pvText, reportedDepth);
                         }
                         else
                         {
-                            Console.WriteLine(" {0} {1} {2} {3} {4}", lengthCP, myalpha, (int)(moveTimer.ElapsedMilliseconds / 10f), nnode, msm);
+                            Console.WriteLine(" {0} {1} {2} {3} {4}", reportedDepth, myalpha, (int)(moveTimer.ElapsedMilliseconds / 10f), nnode, pvText);
                         }
                     }
                 }
@@ -1231,7 +1231,7 @@ namespace Prirotia.Chess
             }
         }
 
-        public static TransTableResult LookUpQ(Board examineBoard, ref int alpha)
+        public static TransTableResult LookUpQ(Board examineBoard, ref int score)
         {
 			if(!HashEnabled)
 				return TransTableResult.Miss;
@@ -1243,8 +1243,7 @@ namespace Prirotia.Chess
                 // added so that negative scores fit in an unsigned field. A stored 32867 comes
                 // back as 100. An entry that reads as 0 is taken as empty, so a slot is a hit only
                 // when some bit is set.
-                int sc = (int)((value >> 21) & 131071) - short.MaxValue;
-                alpha = sc;
+                score = (int)((value >> 21) & 131071) - short.MaxValue;
                 return TransTableResult.HitExact;
             }
             return TransTableResult.Miss;
