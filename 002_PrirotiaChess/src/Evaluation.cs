@@ -527,8 +527,7 @@ namespace Prirotia.Chess
             whiteTypesSquares.Clear();
             for (int t = 0; t < 7; t++)
             {
-                List<int> temp = pieceSquares[0, t];
-                foreach (int sq in temp)
+                foreach (int sq in pieceSquares[0, t])
                 {
                     // Squares are converted with EGTB.a8toa1 because the tablebase numbers the
                     // board differently.
@@ -541,8 +540,7 @@ namespace Prirotia.Chess
             blackTypesSquares.Clear();
             for (int t = 0; t < 7; t++)
             {
-                List<int> temp = pieceSquares[1, t];
-                foreach (int sq in temp)
+                foreach (int sq in pieceSquares[1, t])
                 {
                     blackPieceSquares.Add(EGTB.a8toa1[sq]);
                     blackTypesSquares.Add(PrirotiaPieceToGaviota[(int)b.GetPieceType(sq)]);
@@ -572,9 +570,7 @@ namespace Prirotia.Chess
             if (rank > 7)
                 return 0UL;
 
-            int _square = rank * 8 + file;
-
-            return squareId[_square];
+            return squareId[rank * 8 + file];
         }
 
         private static int KingPawnSquare(int pawn, int king, int queen, int ptm)
@@ -852,10 +848,8 @@ namespace Prirotia.Chess
                     {
                         RootMoves[i].score = -Quiescence(examineBoard, -400000, 400000, 2);
                     }
-                    uint removeme = ((RootMoves[i].move >> 18) & 7);
-                    // Moves with promotion code 1 get 100 more so they sort earlier among equal
-                    // captures.
-                    if (removeme == 1)
+                    // Queen promotions get 100 more so they sort earlier among equal captures.
+                    if (Promote(RootMoves[i].move) == (uint)PieceType.Queen)
                         RootMoves[i].score += 100;
                     examineBoard.UnmakeMoveAI((byte)(move & 63), (byte)((move >> 6) & 63));
                 }
@@ -1172,10 +1166,8 @@ namespace Prirotia.Chess
 
                 // A capture that leaves the mover's own king attacked is undone without being
                 // scored.
-                if (false == examineBoard.TheirKingIsInCheck()) {
-                    int score = 0;
-
-                    score = -Quiescence(examineBoard, -beta, -alpha, (byte)(qd + 1));
+                if (!examineBoard.TheirKingIsInCheck()) {
+                    int score = -Quiescence(examineBoard, -beta, -alpha, qd + 1);
 
                     examineBoard.UnmakeMoveAI((byte)(qmove & 63), (byte)((qmove >> 6) & 63));
 
@@ -1399,7 +1391,7 @@ namespace Prirotia.Chess
                     // a lower bound with no move.
                     int newDepth = depth - 3;
                     if (newDepth < 2) {
-                        value = -Quiescence(examineBoard, -beta, -beta + 1, (byte)(realDepth + 1));
+                        value = -Quiescence(examineBoard, -beta, -beta + 1, realDepth + 1);
                     }
                     else {
                         value = -AlphaBeta(examineBoard, (byte)(newDepth), (byte)(realDepth + 1), -beta, -beta + 1, false);
@@ -1420,7 +1412,7 @@ namespace Prirotia.Chess
             int extension;
 
             examineBoard.InitMoves(KillerMoves[realDepth, 0], KillerMoves[realDepth, 1], trans_table_move);
-            if (in_check[realDepth] == true) {
+            if (in_check[realDepth]) {
                 thismove = examineBoard.GetNextEvasion();
             }
             else {
@@ -1436,7 +1428,7 @@ namespace Prirotia.Chess
                 // When already in check, the generator yields evasions, so the legality probe is
                 // skipped for them. Otherwise a move that leaves the mover's own king attacked is
                 // undone and not searched.
-                if (in_check[realDepth] || false == examineBoard.TheirKingIsInCheck()) {
+                if (in_check[realDepth] || !examineBoard.TheirKingIsInCheck()) {
                     if (examineBoard.MyKingIsInCheck())
                     {
                         in_check[realDepth + 1] = true;
@@ -1451,7 +1443,7 @@ namespace Prirotia.Chess
                     // Below depth 2 the node hands over to quiescence instead of recursing into
                     // full-width search.
                     if (depth + extension < 2) {
-                        value = -Quiescence(examineBoard, -beta, -alpha, (byte)(realDepth + 1));
+                        value = -Quiescence(examineBoard, -beta, -alpha, realDepth + 1);
                     }
                     else {
                         value = -AlphaBeta(examineBoard, (byte)(depth + extension), (byte)(realDepth + 1), -beta, -alpha, true);
@@ -1484,7 +1476,7 @@ namespace Prirotia.Chess
                     examineBoard.UnmakeMoveAI((byte)(thismove & 63), (byte)((thismove >> 6) & 63));
                 }
 
-                if (in_check[realDepth] == true)
+                if (in_check[realDepth])
                 {
                     thismove = examineBoard.GetNextEvasion();
                 }
