@@ -1157,7 +1157,7 @@ namespace Prirotia.Chess
             examineBoard.InitQMoves(see, qd > 0 ? lastLine[qd - 1] : 0);
             uint qmove;
             for (qmove = examineBoard.GetNextQMove(); qmove > 0; qmove = examineBoard.GetNextQMove()) {
-                if (Captured(qmove) == 0) {
+                if (Captured(qmove) == (uint)PieceType.King) {
                     examineBoard.DoneQMoves();
                     return beta;
                 }
@@ -1201,11 +1201,12 @@ namespace Prirotia.Chess
 
         public static void RecordKiller(int realDepth, uint move, int depth, PlayerColor wtm)
         {
-            // Only moves whose captured field is 6 or 7 pass this test. Moves with a promotion
-            // field from 1 to 5 are also left out of the history and killer tables.
-            if (((move >> 15) & 7) < 6)
+            // Only moves whose captured field is None (6) or above pass this test. Moves with a
+            // promotion field from Queen (1) to Pawn (5) are also left out of the history and
+            // killer tables.
+            if (Captured(move) < (uint)PieceType.None)
                 return;
-            if (((move >> 18) & 7) < 6 && (((move >> 18) & 7) > 0))
+            if (Promote(move) < (uint)PieceType.None && Promote(move) > (uint)PieceType.King)
                 return;
             // The low 12 bits (from and to) index the 4096-entry history. The bonus grows as depth
             // squared, so deeper cutoffs weigh more. For example, depth 5 adds 25.
@@ -1258,7 +1259,7 @@ namespace Prirotia.Chess
                 byte savedDepth = (byte)((result >> 38) & 255);
                 int score = (int)((result >> 21) & 131071) - short.MaxValue;
 
-                if (flags == 1 || flags == 2)
+                if (flags == (int)TransTableType.Exact || flags == (int)TransTableType.Lower)
                 {
                     trans_table_move = move;
                 }
@@ -1587,13 +1588,13 @@ namespace Prirotia.Chess
             {
                 // The file masks clear the edge pawns that would wrap to the far side when shifted
                 // diagonally.
-                left = (board.BitBoards[1][5] & 0xFEFEFEFEFEFEFEFEUL) << 7;
-                right = (board.BitBoards[1][5] & 0x7F7F7F7F7F7F7F7FUL) << 9;
+                left = (board.BitBoards[(int)PlayerColor.Black][(int)PieceType.Pawn] & 0xFEFEFEFEFEFEFEFEUL) << 7;
+                right = (board.BitBoards[(int)PlayerColor.Black][(int)PieceType.Pawn] & 0x7F7F7F7F7F7F7F7FUL) << 9;
             }
             else
             {
-                left = (board.BitBoards[0][5] & 0xFEFEFEFEFEFEFEFEUL) >> 9;
-                right = (board.BitBoards[0][5] & 0x7F7F7F7F7F7F7F7FUL) >> 7;
+                left = (board.BitBoards[(int)PlayerColor.White][(int)PieceType.Pawn] & 0xFEFEFEFEFEFEFEFEUL) >> 9;
+                right = (board.BitBoards[(int)PlayerColor.White][(int)PieceType.Pawn] & 0x7F7F7F7F7F7F7F7FUL) >> 7;
             }
             return left | right;
         }
@@ -1860,18 +1861,18 @@ namespace Prirotia.Chess
                 return;
             }
 
-            WhitePawns = board.bitboards[0][5];
-            BlackPawns = board.bitboards[1][5];
-            WhiteBishops = board.bitboards[0][3];
-            BlackBishops = board.bitboards[1][3];
-            WhiteRooks = board.bitboards[0][2];
-            BlackRooks = board.bitboards[1][2];
-            WhiteQueens = board.bitboards[0][1];
-            BlackQueens = board.bitboards[1][1];
-            WhiteKnights = board.bitboards[0][4];
-            BlackKnights = board.bitboards[1][4];
-            WhiteKing = board.bitboards[0][0];
-            BlackKing = board.bitboards[1][0];
+            WhitePawns = board.bitboards[(int)PlayerColor.White][(int)PieceType.Pawn];
+            BlackPawns = board.bitboards[(int)PlayerColor.Black][(int)PieceType.Pawn];
+            WhiteBishops = board.bitboards[(int)PlayerColor.White][(int)PieceType.Bishop];
+            BlackBishops = board.bitboards[(int)PlayerColor.Black][(int)PieceType.Bishop];
+            WhiteRooks = board.bitboards[(int)PlayerColor.White][(int)PieceType.Rook];
+            BlackRooks = board.bitboards[(int)PlayerColor.Black][(int)PieceType.Rook];
+            WhiteQueens = board.bitboards[(int)PlayerColor.White][(int)PieceType.Queen];
+            BlackQueens = board.bitboards[(int)PlayerColor.Black][(int)PieceType.Queen];
+            WhiteKnights = board.bitboards[(int)PlayerColor.White][(int)PieceType.Knight];
+            BlackKnights = board.bitboards[(int)PlayerColor.Black][(int)PieceType.Knight];
+            WhiteKing = board.bitboards[(int)PlayerColor.White][(int)PieceType.King];
+            BlackKing = board.bitboards[(int)PlayerColor.Black][(int)PieceType.King];
 
             WhiteKingSQ = FirstOne(WhiteKing);
             BlackKingSQ = FirstOne(BlackKing);
@@ -2092,19 +2093,19 @@ namespace Prirotia.Chess
                 int v = 0;
                 for (int i = 0; i < 8; i++)
                 {
-                    ulong o_masked = board.BitBoards[0][5] & file_mask[i];
+                    ulong o_masked = board.BitBoards[(int)PlayerColor.White][(int)PieceType.Pawn] & file_mask[i];
                     int res = SparseBitcount(o_masked);
                     if (res > 1)
                     {
                         // Each extra pawn on a file costs the scaled pawn value. For example,
                         // three pawns on a file count twice.
-                        v += (int)(board.Material[0][5] * w_pf) * (res - 1);
+                        v += (int)(board.Material[(int)PlayerColor.White][(int)PieceType.Pawn] * w_pf) * (res - 1);
                     }
-                    ulong t_masked = board.BitBoards[1][5] & file_mask[i];
+                    ulong t_masked = board.BitBoards[(int)PlayerColor.Black][(int)PieceType.Pawn] & file_mask[i];
                     int res2 = SparseBitcount(t_masked);
                     if (res2 > 1)
                     {
-                        v -= (int)(board.Material[0][5] * b_pf) * (res2 - 1);
+                        v -= (int)(board.Material[(int)PlayerColor.White][(int)PieceType.Pawn] * b_pf) * (res2 - 1);
                     }
                 }
                 evalSum -= v;
